@@ -1,0 +1,10 @@
+namespace QuasaNo.Updater;
+
+/// <summary>
+/// Has no members beyond an empty constructor.
+/// </summary>
+internal class AutoUpdate
+{
+    public AutoUpdate(){}
+
+}
