@@ -116,9 +116,9 @@ namespace ESigner.Business.Dtos.Signer
 
             return Type switch
             {
-                SignTypeEnum.P7S => ".p7s",
-                SignTypeEnum.Pdf => ".pdf",
-                SignTypeEnum.Xml => ".xml",
+                SignTypeEnum.CadesSignature => ".p7s",
+                SignTypeEnum.PadesSignature => ".pdf",
+                SignTypeEnum.XmlSignature => ".xml",
                 SignTypeEnum.HashSign => ".hash",
                 _ => ".dat"
             };
@@ -131,9 +131,9 @@ namespace ESigner.Business.Dtos.Signer
         {
             return Type switch
             {
-                SignTypeEnum.Pdf => "application/pdf",
-                SignTypeEnum.Xml => "application/xml",
-                SignTypeEnum.P7S => "application/pkcs7-signature",
+                SignTypeEnum.PadesSignature => "application/pdf",
+                SignTypeEnum.XmlSignature => "application/xml",
+                SignTypeEnum.CadesSignature => "application/pkcs7-signature",
                 SignTypeEnum.HashSign => "application/octet-stream",
                 _ => "application/octet-stream"
             };

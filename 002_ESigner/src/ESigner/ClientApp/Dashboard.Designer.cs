@@ -776,7 +776,7 @@ namespace ESigner.ClientApp
             slotComboBox.Name = "slotComboBox";
             slotComboBox.Size = new System.Drawing.Size(240, 25);
             slotComboBox.TabIndex = 11;
-            slotComboBox.Click += slotComboBox_SelectedIndexChanged;
+            slotComboBox.SelectedIndexChanged += slotComboBox_SelectedIndexChanged;
             // 
             // signButton
             // 

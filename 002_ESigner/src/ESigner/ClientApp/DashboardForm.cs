@@ -220,7 +220,7 @@ namespace ESigner.ClientApp
         private void InitializeEnhancedAutoUpdater()
         {
             _enhancedUpdater = new EnhancedAutoUpdater(
-                "https://updates.example/api/quasano/updates/check",
+                AppSettings.CurrentSettings.UpdateUrl,
                 "QuasaNo");
 
 
@@ -938,6 +938,8 @@ namespace ESigner.ClientApp
                 var result = signEngine.Sign(Parameter, _currentPin, SmartCard);
                 // The signature result is sent back as a JSON string through the WebSocket helper.
                 await WebSocketHelper.CompleteSignatureAsync(JsonConvert.SerializeObject(result));
+                if (!result.Success)
+                    throw new Exception(result.Message);
 
                 UpdateStatusMessage("İmza başarıyla tamamlandı!");
                 MessageBox.Show("Belge başarıyla imzalandı!", "Başarılı", MessageBoxButtons.OK, MessageBoxIcon.Information);

@@ -592,12 +592,12 @@ namespace ESigner.ClientApp
 
                 ESigner.ClientApp.Log.Logger.Info("Signing completed successfully");
 
-                // Only Data is taken from the engine result. Success and Message here are this
-                // method's own.
+                // Success and Message are the engine's own, so a failed signing is not reported
+                // as a success.
                 return new ESigner.Business.Dtos.FunctionResultWithData<ESigner.Business.Dtos.Signer.CompleteSign>
                 {
-                    Success = true,
-                    Message = "Signature completed successfully",
+                    Success = result.Success,
+                    Message = result.Message,
                     Data = result.Data // Extract the CompleteSign from FunctionResultWithData
                 };
             }

@@ -238,6 +238,7 @@ namespace ESigner.ClientApp.Helpers
         public string TimeStampUrl { get; set; } = "http://zd.kamusm.gov.tr";
         public string TimeStampPassword { get; set; } = "";
         public int TimeStampUserId { get; set; }
+        public string UpdateUrl { get; set; } = "https://updates.example/api/quasano/updates/check";
         public ServiceSettings ServiceSettings { get; set; }
         public SmartCardSettings SmartCardSettings { get; set; }
         public UISettings UISettings { get; set; }

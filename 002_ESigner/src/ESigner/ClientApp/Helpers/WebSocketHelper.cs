@@ -1,7 +1,6 @@
 using ESigner.Business.Dtos;
 using ESigner.Business.Dtos.Signer;
 using ESigner.ClientApp.Log;
-using ESigner.ClientApp.AutoUpdate;
 using Microsoft.AspNetCore.SignalR.Client;
 using Newtonsoft.Json;
 using System;
@@ -392,7 +391,7 @@ namespace ESigner.ClientApp.Helpers
 
                 string licenceFilePath = Path.Combine(folderPath, "lisans.xml");
                 byte[] fileBytes = Convert.FromBase64String(base64File);
-                await File.WriteAllBytesAsync(licenceFilePath, fileBytes);
+                File.WriteAllBytes(licenceFilePath, fileBytes);
                 
                 Logger.Info($"License file saved successfully: {licenceFilePath} ({fileBytes.Length} bytes)");
             }
@@ -439,7 +438,7 @@ namespace ESigner.ClientApp.Helpers
                 }
 
                 byte[] fileBytes = Convert.FromBase64String(certificate.FileBase64);
-                await File.WriteAllBytesAsync(certFilePath, fileBytes);
+                File.WriteAllBytes(certFilePath, fileBytes);
                 
                 Logger.Info($"Certificate saved successfully: {certFilePath} ({fileBytes.Length} bytes)");
                

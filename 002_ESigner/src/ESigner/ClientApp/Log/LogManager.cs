@@ -121,8 +121,8 @@ namespace ESigner.ClientApp.Log
                     var filePath = Path.Combine(_logDirectory, fileName);
 
                     var logLine = FormatLogEntry(logEntry);
-                    // Don't use using statement with async, and use AppendAllTextAsync which is simpler
-                    await File.AppendAllTextAsync(filePath, logLine + Environment.NewLine);
+                    // AppendAllText opens, appends and closes the file in one call
+                    File.AppendAllText(filePath, logLine + Environment.NewLine);
                 }
             }
             catch (Exception ex)
@@ -221,7 +221,7 @@ namespace ESigner.ClientApp.Log
             if (!File.Exists(filePath))
                 return new string[0];
 
-            return await File.ReadAllLinesAsync(filePath);
+            return File.ReadAllLines(filePath);
         }
 
         public void CleanupOldLogs(int daysToKeep = 30)

@@ -57,9 +57,7 @@ namespace ESigner.ClientApp.SignEngine
                 if (parameter.RequestType == SignRequestType.Data && !String.IsNullOrEmpty(parameter.Data))
                 {
                     Logger.Debug("Processing data-based signing request");
-                    // ASCII encoding replaces every non-ASCII character with '?', so the signed
-                    // bytes match the input text only when it is pure ASCII.
-                    data = new SignableByteArray(System.Text.Encoding.ASCII.GetBytes(parameter.Data));
+                    data = new SignableByteArray(System.Text.Encoding.UTF8.GetBytes(parameter.Data));
                     Logger.Debug($"Data content size: {parameter.Data.Length} characters");
                 }
                 else if (parameter.RequestType == SignRequestType.File && !String.IsNullOrEmpty(parameter.FileBase64))

@@ -1,6 +1,5 @@
 using ESigner.Business.Dtos;
 using ESigner.Business.Dtos.Signer;
-using ESigner.Data.Enums;
 
 namespace ESigner.ClientApp.SignEngine;
 

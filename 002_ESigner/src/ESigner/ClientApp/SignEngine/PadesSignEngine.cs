@@ -9,7 +9,6 @@ using tr.gov.tubitak.uekae.esya.api.common.crypto;
 using tr.gov.tubitak.uekae.esya.api.crypto.alg;
 using tr.gov.tubitak.uekae.esya.api.crypto.util;
 using iText.Kernel.Pdf;
-using iText.Kernel.Colors;
 using ESigner.Business.Dtos;
 using ESigner.Business.Dtos.Signer;
 using ESigner.Common.Enums;
@@ -19,8 +18,6 @@ using ECertificate = tr.gov.tubitak.uekae.esya.api.asn.x509.ECertificate;
 using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 
 using System.Text;
-using iText.Kernel.Geom;
-using iText.Kernel.Font;
 using System.Runtime.InteropServices;
 using tr.gov.tubitak.uekae.esya.api.infra.tsclient;
 
@@ -96,9 +93,8 @@ namespace ESigner.ClientApp.SignEngine
 
                                 byte[] signedPdfBytes = signedPdfStream.ToArray();
 
-                                // The saved copy gets a different GUID from SignedFileName below,
-                                // so the returned name does not match the file on disk.
-                                var outPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SignedDocuments", Guid.NewGuid().ToString() + ".pdf");
+                                returnData.Data.SignedFileName = Guid.NewGuid().ToString()+".pdf";
+                                var outPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Signed", returnData.Data.SignedFileName);
 
                                 var dir = Path.GetDirectoryName(outPath);
 
@@ -113,7 +109,6 @@ namespace ESigner.ClientApp.SignEngine
                                 returnData.Message = "İmzalama İşlemi başarıyla yapıldı.";
 
                                 returnData.Data.SignedHash =Convert.ToBase64String(signedPdfBytes);
-                                returnData.Data.SignedFileName = Guid.NewGuid().ToString()+".pdf";
                             }
 
 

@@ -21,11 +21,11 @@ namespace ESigner.ClientApp.SignEngine
         {
             switch (signType)
             {
-                case SignTypeEnum.CADES:
+                case SignTypeEnum.CadesSignature:
                     return new CadesSignEngine();
-                case SignTypeEnum.PADES:
+                case SignTypeEnum.PadesSignature:
                     return new PadesSignEngine();
-                case SignTypeEnum.XAdES:
+                case SignTypeEnum.XmlSignature:
                     return new XadesSignEngine();
                 default:
                     // Unknown types yield null, so callers must check the result before calling

@@ -2,7 +2,6 @@ using ESigner.Business.Dtos;
 using ESigner.Business.Dtos.Signer;
 using ESigner.ClientApp;
 using ESigner.ClientApp.Log;
-using ESigner.Common.Helpers;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -575,7 +575,10 @@ namespace ESigner.ClientApp.Socket
                 }
                 else
                 {
-                    throw new IOException("Payload too large");
+                    // 64-bit length, most significant byte first
+                    frame.WriteByte(127);
+                    for (int shift = 56; shift >= 0; shift -= 8)
+                        frame.WriteByte((byte)((long)payload.Length >> shift));
                 }
 
                 // Payload
