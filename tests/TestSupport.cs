@@ -95,8 +95,12 @@ namespace ESigner.Tests
         }
 
         /// <summary>Puts a request for the hub to hand out under CODE.</summary>
-        public static void HubRequest(string code, object request) =>
-            File.WriteAllText(Path.Combine(HubData, "requests", code + ".json"), Newtonsoft.Json.JsonConvert.SerializeObject(request));
+        public static void HubRequest(string code, string type, string requestType, string data = null, string fileName = null, string fileBase64 = null) =>
+            File.WriteAllText(Path.Combine(HubData, "requests", code + ".json"), Newtonsoft.Json.JsonConvert.SerializeObject(new
+            {
+                Id = 5, DigitKey = code, Type = type, RequestType = requestType, Data = data, FileName = fileName, FileBase64 = fileBase64,
+                TimeStamp = new { Url = HubUrl + "/tsa", UserId = 1, Password = "" }
+            }));
 
         public static string[] Completed(string code) =>
             Directory.Exists(Path.Combine(HubData, "completed"))
@@ -167,11 +171,9 @@ namespace ESigner.Tests
         public static T Field<T>(object target, string name) =>
             (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(target);
 
-        public void Click(string control) => Ui(() => Field<Control>(Dashboard, control) switch
-        {
-            Button button => (Action)button.PerformClick,
-            var other => () => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(other, new object[] { EventArgs.Empty })
-        })();
+        /// <summary>Raises the control's Click, as a user's click does, whichever tab is shown.</summary>
+        public void Click(string control) => Ui(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(Field<Control>(Dashboard, control), new object[] { EventArgs.Empty }));
 
         /// <summary>Waits for the next message box whose text holds PART, dropping the others.</summary>
         public string Box(string part, int seconds = 30)
@@ -227,5 +229,28 @@ namespace ESigner.Tests
         }
 
         public static JObject Send(object message) => Send(Newtonsoft.Json.JsonConvert.SerializeObject(message));
+    }
+
+    public static class Gui
+    {
+        public static void Download(AppFixture app, string code)
+        {
+            app.Ui(() => AppFixture.Field<TabControl>(app.Dashboard, "tabControl1").SelectedIndex = 1);
+            app.Ui(() => AppFixture.Field<TextBox>(app.Dashboard, "digitKeyTextBox").Text = code);
+            app.Click("downloadPicture");
+            Assert.NotNull(app.Box("İmza isteği bulundu"));
+        }
+
+        public static void EnterPin(AppFixture app, string pin)
+        {
+            app.Ui(() =>
+            {
+                var panel = AppFixture.Field<TableLayoutPanel>(app.Dashboard, "pinButtonsPanel");
+                var buttons = panel.Controls.Cast<Button>().ToList();
+                buttons.Single(b => b.Text == "C").PerformClick();
+                foreach (var digit in pin)
+                    buttons.Single(b => b.Text == digit.ToString()).PerformClick();
+            });
+        }
     }
 }
