@@ -115,10 +115,9 @@ namespace ESigner.Tests
     public class AppFixture : IDisposable
     {
         public ESignerService Service { get; private set; }
-        public Dashboard Dashboard => (Dashboard)Application.OpenForms.Cast<Form>().First(f => f is Dashboard);
+        public Dashboard Dashboard { get; private set; }
         public readonly ConcurrentQueue<string> Boxes = new ConcurrentQueue<string>();
         private readonly Thread _ui;
-        private Form _anyForm;
 
         public AppFixture()
         {
@@ -131,7 +130,7 @@ namespace ESigner.Tests
                 {
                     Service = new ESignerService();
                     Service.StartAsync().GetAwaiter().GetResult();
-                    _anyForm = Application.OpenForms[0];
+                    Dashboard = Application.OpenForms.OfType<Dashboard>().Single();
                     var timer = new System.Windows.Forms.Timer { Interval = 100 };
                     timer.Tick += (s, e) => CloseBoxes();
                     timer.Start();
@@ -164,9 +163,9 @@ namespace ESigner.Tests
             }
         }
 
-        public T Ui<T>(Func<T> action) => (T)_anyForm.Invoke(action);
+        public T Ui<T>(Func<T> action) => (T)Dashboard.Invoke(action);
 
-        public void Ui(Action action) => _anyForm.Invoke(action);
+        public void Ui(Action action) => Dashboard.Invoke(action);
 
         public static T Field<T>(object target, string name) =>
             (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(target);
@@ -194,7 +193,8 @@ namespace ESigner.Tests
             while (!condition())
             {
                 if (DateTime.UtcNow > end)
-                    throw new TimeoutException("Condition not met in " + seconds + " s");
+                    throw new TimeoutException($"Condition not met in {seconds} s; last log entries:\n" + string.Join("\n",
+                        ESigner.ClientApp.Log.LogManager.Instance.GetLogs().Skip(Math.Max(0, ESigner.ClientApp.Log.LogManager.Instance.GetLogs().Count - 25)).Select(e => $"{e.Level} {e.Message}")));
                 Thread.Sleep(100);
             }
         }

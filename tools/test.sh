@@ -8,8 +8,8 @@ source "$(dirname "$0")/env.sh"
 export ESIGNER_HUB_URL=http://127.0.0.1:$HUB_PORT ESIGNER_HUB_DATA=$HUB_DATA
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 set +e
-xvfb-run -a -s "-screen 0 1280x900x24" mono "$runner" "$root/tests/bin/Debug/net48/ESigner.Tests.dll" \
-  -parallel none -noshadow 2>&1 | tee "$RUN/tests.log"
+xvfb-run -a -n $((100 + RANDOM % 400)) -e "$RUN/xvfb.log" -s "-screen 0 1280x900x24" mono "$runner" "$root/tests/bin/Debug/net48/ESigner.Tests.dll" \
+  -parallel none -noshadow "$@" 2>&1 | tee "$RUN/tests.log"
 code=${PIPESTATUS[0]}
 set -e
 summary=$(grep -E "Total: [0-9]+" "$RUN/tests.log" | tail -1 || true)

@@ -1302,11 +1302,10 @@ namespace ESigner.ClientApp
                 certificateLabelButton.Text = "Güncel";
                 certificateLabelButton.ForeColor = Color.DarkGreen;
                 UpdateStatusMessage("Sertifika bilgileri alınıyor...");
-                // The flag is set only for the length of the certificate request, so the helper
-                // can tell a button press from the automatic request made at startup.
+                // The helper clears the flag when its version handler reads it, so it can tell a
+                // button press from the automatic request made at startup.
                 WebSocketHelper.manualTrigger = true;
                 await WebSocketHelper.GetRootCertificateVersionAsync();
-                WebSocketHelper.manualTrigger = false;
 
                 MessageBox.Show("Sertifikalar başarıyla alındı", "Sertifika Kontrol", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 

@@ -141,6 +141,7 @@ namespace ESigner.ClientApp.Helpers
                         Logger.Info("Checking version: " + version + " vs current: " + AppSettings.CurrentSettings.RootCertVersion);
                         if (!AppSettings.CurrentSettings.RootCertVersion.Equals(version) || manualTrigger == true)
                         {
+                            manualTrigger = false;
                             // Held until SetLicenceFile arrives; the stored version only changes
                             // after the licence is written, so an interrupted sync repeats on the
                             // next check.

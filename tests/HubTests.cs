@@ -1,0 +1,72 @@
+using System.Reflection;
+using System.Threading.Tasks;
+using ESigner.Business.Dtos.Signer;
+using ESigner.ClientApp.Helpers;
+using Xunit;
+
+namespace ESigner.Tests
+{
+    [Collection("app")]
+    public class HubTests
+    {
+        private readonly AppFixture _app;
+
+        public HubTests(AppFixture app) => _app = app;
+
+        private static string RootCert => Path.Combine(World.AppFolder, "RootCerts", "test-root-ca.cer");
+        private static string Licence => Path.Combine(World.AppFolder, "Configs", "lisans.xml");
+
+        [Fact]
+        public void StartSyncsRootCertificatesAndStoresTheVersionWithoutALicence()
+        {
+            Assert.Equal(World.Ca.GetEncoded(), File.ReadAllBytes(RootCert));
+            Assert.Contains("\"RootCertVersion\": \"7\"", File.ReadAllText(AppSettings.GetSettingsFilePath()));
+            Assert.False(File.Exists(Licence));
+            Assert.Equal("Var", _app.Ui(() => AppFixture.Field<Label>(_app.Dashboard, "serverConnectionLabel").Text));
+        }
+
+        [Fact]
+        public void UpdateCertificatesButtonFetchesThemAgainAtTheSameVersion()
+        {
+            File.Delete(RootCert);
+
+            _app.Click("updateCertificateButton");
+
+            Assert.NotNull(_app.Box("Sertifikalar başarıyla alındı"));
+            AppFixture.Wait(() => File.Exists(RootCert), 10);
+        }
+
+        [Fact]
+        public void UpdateLicenceButtonIsRefusedByTheHub()
+        {
+            _app.Click("UpdateLicenseButton");
+
+            Assert.NotNull(_app.Box("Lisans başarıyla alındı"));
+            Thread.Sleep(1000);
+            Assert.False(File.Exists(Licence));
+        }
+
+        [Fact]
+        public void DownloadByCodeChecksTheCodeAndShowsTheHubsRefusal()
+        {
+            _app.Ui(() => AppFixture.Field<TextBox>(_app.Dashboard, "digitKeyTextBox").Text = "123");
+            _app.Click("downloadPicture");
+            Assert.NotNull(_app.Box("Lütfen 6 haneli bir kod girin."));
+
+            _app.Ui(() => AppFixture.Field<TextBox>(_app.Dashboard, "digitKeyTextBox").Text = "ZZZ999");
+            _app.Click("downloadPicture");
+            Assert.NotNull(_app.Box("İmza isteği bulunamadı: ZZZ999"));
+        }
+
+        [Fact]
+        public void CertificateNameLeadingOutOfTheFolderIsRefused()
+        {
+            var addCertificate = typeof(WebSocketHelper).GetMethod("AddCertificate", BindingFlags.NonPublic | BindingFlags.Static);
+            var escape = new RootCertificate { FileName = "../escaped.cer", FileBase64 = Convert.ToBase64String(World.Ca.GetEncoded()) };
+
+            ((Task)addCertificate.Invoke(null, new object[] { escape })).Wait();
+
+            Assert.False(File.Exists(Path.Combine(World.AppFolder, "escaped.cer")));
+        }
+    }
+}
