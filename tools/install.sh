@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
-# Installs what a new machine lacks to build and run the program: Mono, Xvfb, xauth, libgdiplus.
+# Installs what a new machine lacks to build and run the program: Mono, Xvfb, xauth, libgdiplus
+# (and curl, which the scripts use to wait for the hub stand-in).
 set -euo pipefail
 missing=()
-for package in mono-complete xvfb xauth libgdiplus; do
+for package in mono-complete xvfb xauth libgdiplus curl; do
   dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
 done
 if ((${#missing[@]})); then

@@ -90,7 +90,7 @@ namespace tr.gov.tubitak.uekae.esya.api.cmssignature
         public CardSignatureFactory(BaseSigner signer) => _signer = signer;
 
         public object AlgorithmDetails =>
-            new DefaultSignatureAlgorithmIdentifierFinder().Find(_signer.getSignatureAlgorithmName());
+            Org.BouncyCastle.Operators.Utilities.DefaultSignatureAlgorithmFinder.Instance.Find(_signer.getSignatureAlgorithmName());
 
         public IStreamCalculator<IBlockResult> CreateCalculator() => new Calculator(_signer);
 
