@@ -148,8 +148,11 @@ namespace ESigner.Tests
             ready.Wait();
             if (failure != null)
                 throw failure;
-            // The start connects to the hub and syncs the root certificates.
+            // The start connects to the hub and syncs the root certificates; five seconds after it
+            // the dashboard checks for updates, which the tests let pass before they begin.
+            var started = DateTime.UtcNow;
             Wait(() => WebSocketHelper.IsConnected && AppSettings.CurrentSettings.RootCertVersion == "7", 30);
+            Thread.Sleep(Math.Max(0, 10000 - (int)(DateTime.UtcNow - started).TotalMilliseconds));
         }
 
         private void CloseBoxes()
@@ -170,9 +173,13 @@ namespace ESigner.Tests
         public static T Field<T>(object target, string name) =>
             (T)target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(target);
 
-        /// <summary>Raises the control's Click, as a user's click does, whichever tab is shown.</summary>
-        public void Click(string control) => Ui(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(Field<Control>(Dashboard, control), new object[] { EventArgs.Empty }));
+        /// <summary>
+        /// Raises the control's Click, as a user's click does, whichever tab is shown; like a user,
+        /// the test does not wait for what the click opens (a modal dialog, say).
+        /// </summary>
+        public void Click(string control) => Dashboard.BeginInvoke(new Action(() => typeof(Control)
+            .GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(Field<Control>(Dashboard, control), new object[] { EventArgs.Empty })));
 
         /// <summary>Waits for the next message box whose text holds PART, dropping the others.</summary>
         public string Box(string part, int seconds = 30)
