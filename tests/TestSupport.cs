@@ -200,8 +200,11 @@ namespace ESigner.Tests
             while (!condition())
             {
                 if (DateTime.UtcNow > end)
-                    throw new TimeoutException($"Condition not met in {seconds} s; last log entries:\n" + string.Join("\n",
-                        ESigner.ClientApp.Log.LogManager.Instance.GetLogs().Skip(Math.Max(0, ESigner.ClientApp.Log.LogManager.Instance.GetLogs().Count - 25)).Select(e => $"{e.Level} {e.Message}")));
+                {
+                    var logs = ESigner.ClientApp.Log.LogManager.Instance.GetLogs();
+                    throw new TimeoutException($"Condition not met in {seconds} s; last log entries:\n" +
+                        string.Join("\n", logs.Skip(Math.Max(0, logs.Count - 25)).Select(e => $"{e.Level} {e.Message}")));
+                }
                 Thread.Sleep(100);
             }
         }
