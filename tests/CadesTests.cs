@@ -1,5 +1,6 @@
 using System.Text;
 using ESigner.ClientApp.SignEngine;
+using Org.BouncyCastle.Asn1.Ess;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Security;
@@ -38,6 +39,10 @@ namespace ESigner.Tests
             Assert.Equal(Encoding.UTF8.GetBytes(text), content.ToArray());
             var signer = cms.GetSignerInfos().GetSigners().Single();
             Assert.True(signer.Verify(World.CardCert));
+            var certId = SigningCertificateV2.GetInstance(
+                signer.SignedAttributes[PkcsObjectIdentifiers.IdAASigningCertificateV2].AttrValues[0]).GetCerts().Single();
+            Assert.Equal(DigestUtilities.CalculateDigest("SHA-256", World.CardCert.GetEncoded()), certId.GetCertHash());
+            Assert.Equal(World.CardCert.SerialNumber, certId.IssuerSerial.Serial.Value);
             var token = new TimeStampToken(new CmsSignedData(
                 signer.UnsignedAttributes[PkcsObjectIdentifiers.IdAASignatureTimeStampToken].AttrValues[0].GetEncoded()));
             Assert.Equal(DigestUtilities.CalculateDigest("SHA-256", signer.GetSignature()), token.TimeStampInfo.GetMessageImprintDigest());

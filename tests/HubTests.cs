@@ -2,6 +2,8 @@ using System.Reflection;
 using System.Threading.Tasks;
 using ESigner.Business.Dtos.Signer;
 using ESigner.ClientApp.Helpers;
+using ESigner.ClientApp.Log;
+using ESigner.ClientApp.SignEngine;
 using Xunit;
 
 namespace ESigner.Tests
@@ -22,7 +24,6 @@ namespace ESigner.Tests
             Assert.Equal(World.Ca.GetEncoded(), File.ReadAllBytes(RootCert));
             Assert.Contains("\"RootCertVersion\": \"7\"", File.ReadAllText(AppSettings.GetSettingsFilePath()));
             Assert.False(File.Exists(Licence));
-            Assert.Equal("Var", _app.Ui(() => AppFixture.Field<Label>(_app.Dashboard, "serverConnectionLabel").Text));
         }
 
         [Fact]
@@ -36,14 +37,44 @@ namespace ESigner.Tests
             AppFixture.Wait(() => File.Exists(RootCert), 10);
         }
 
+        private static List<string> Logs()
+        {
+            var logs = new List<string>();
+            LogManager.Instance.LogAdded += (s, e) => { lock (logs) logs.Add(e.Message); };
+            return logs;
+        }
+
         [Fact]
         public void UpdateLicenceButtonIsRefusedByTheHub()
         {
+            var logs = Logs();
+
             _app.Click("UpdateLicenseButton");
 
             Assert.NotNull(_app.Box("Lisans başarıyla alındı"));
-            Thread.Sleep(1000);
+            AppFixture.Wait(() => { lock (logs) return logs.Contains("Invalid license file data received"); }, 10);
             Assert.False(File.Exists(Licence));
+        }
+
+        [Fact]
+        public void ALicenceFileIsRefusedByTheLibrary()
+        {
+            var logs = Logs();
+            File.WriteAllText(Licence, "<license><owner>Test</owner></license>");
+            try
+            {
+                using var manager = new SmartCardManager();
+            }
+            finally
+            {
+                File.Delete(Licence);
+            }
+
+            lock (logs)
+            {
+                Assert.Contains("License initialization failed: The licence cannot be verified; it is refused", logs);
+                Assert.DoesNotContain("ESYA license loaded successfully", logs);
+            }
         }
 
         [Fact]

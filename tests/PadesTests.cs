@@ -40,6 +40,9 @@ namespace ESigner.Tests
 
             var signedData = new CmsSignedData(new CmsProcessableByteArray(signedBytes), Org.BouncyCastle.Asn1.Cms.ContentInfo.GetInstance(cms));
             Assert.True(signedData.GetSignerInfos().GetSigners().Single().Verify(World.CardCert));
+            // The chain the engine builds (the card's certificate, then its CA), each once.
+            Assert.Equal(new[] { World.CardCert, World.Ca }.OrderBy(c => c.SerialNumber),
+                signedData.GetCertificates().EnumerateMatches(null).OrderBy(c => c.SerialNumber));
         }
 
         [Fact]

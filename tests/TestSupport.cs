@@ -82,6 +82,14 @@ namespace ESigner.Tests
             Pki.WriteCard(Path.Combine(Cards, "A-Card"), CardKey, Pin, CardCert, Ca);
             Directory.CreateDirectory(Path.Combine(Cards, "B-Empty"));
             Environment.SetEnvironmentVariable("ESIGNER_CARDS", Cards);
+            // The system's certificate store knows the card's CA, so X509Chain builds the whole chain.
+            using (var store = new System.Security.Cryptography.X509Certificates.X509Store(
+                System.Security.Cryptography.X509Certificates.StoreName.CertificateAuthority,
+                System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser))
+            {
+                store.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadWrite);
+                store.Add(new System.Security.Cryptography.X509Certificates.X509Certificate2(Ca.GetEncoded()));
+            }
             Directory.CreateDirectory(Path.Combine(HubData, "rootcerts"));
             Directory.CreateDirectory(Path.Combine(HubData, "requests"));
             File.WriteAllBytes(Path.Combine(HubData, "rootcerts", "test-root-ca.cer"), Ca.GetEncoded());

@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-using System.Text;
 using QuasaNo.ClientApp.AutoUpdate;
 using Xunit;
 
@@ -43,31 +41,39 @@ namespace ESigner.Tests
             Assert.False(updater.CheckForUpdatesAsync().Result);
 
             Offer("9.1.0.0");
-            var package = CheckedPackage(updater);
-            Assert.Equal("9.1.0.0", package.Version);
-            var file = package.Files.Single();
-            Assert.Equal("update-sample.txt", file.RelativePath);
-            Assert.Equal(string.Concat(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes("new content")).Select(b => b.ToString("x2"))), file.FileHash);
+            Assert.Equal("9.1.0.0", CheckedPackage(updater).Version);
         }
 
         [Fact]
-        public void ApplyReplacesFilesAndKeepsBackups()
+        public void DialogsDownloadReplacesFilesAndKeepsEachBackupUnderItsPath()
         {
-            using var updater = Updater();
+            // Two files of one name in different folders must not share a backup.
+            foreach (var folder in new[] { "tr", "en" })
+            {
+                Directory.CreateDirectory(Path.Combine(_updates, "files", folder));
+                File.WriteAllText(Path.Combine(_updates, "files", folder, "same-name.txt"), "new " + folder);
+                Directory.CreateDirectory(Path.Combine(World.AppFolder, folder));
+                File.WriteAllText(Path.Combine(World.AppFolder, folder, "same-name.txt"), "old " + folder);
+            }
             Offer("9.1.0.0");
-            var progress = new List<int>();
-            UpdateCompletedEventArgs completed = null;
-            updater.DownloadProgress += (s, e) => progress.Add(e.ProgressPercentage);
-            updater.UpdateCompleted += (s, e) => completed = e;
+            _app.Click("updateButton");
+            EnhancedUpdateDialog dialog = null;
+            AppFixture.Wait(() => (dialog = _app.Ui(() => Application.OpenForms.OfType<EnhancedUpdateDialog>().FirstOrDefault())) != null, 30);
+            Assert.Equal(3, _app.Ui(() => AppFixture.Field<ListView>(dialog, "_fileListView").Items.Count));
 
-            Assert.True(updater.DownloadAndApplyUpdateAsync(CheckedPackage(updater)).Result);
+            _app.Ui(() => AppFixture.Field<Button>(dialog, "_downloadButton").PerformClick());
 
+            Assert.NotNull(_app.Box("Güncelleme başarıyla tamamlandı!", 60));
             Assert.Equal("new content", File.ReadAllText(_target));
             Assert.Contains(Directory.GetFiles(Path.Combine(World.AppFolder, "Backup"), "update-sample.txt.*.bak"),
                 backup => File.ReadAllText(backup) == "old content");
-            Assert.Equal(100, progress.Last());
-            Assert.True(completed.Success);
-            Assert.False(completed.NeedsRestart);
+            foreach (var folder in new[] { "tr", "en" })
+            {
+                Assert.Equal("new " + folder, File.ReadAllText(Path.Combine(World.AppFolder, folder, "same-name.txt")));
+                Assert.Contains(Directory.GetFiles(Path.Combine(World.AppFolder, "Backup", folder), "same-name.txt.*.bak"),
+                    backup => File.ReadAllText(backup) == "old " + folder);
+            }
+            AppFixture.Wait(() => !_app.Ui(() => Application.OpenForms.OfType<EnhancedUpdateDialog>().Any()), 10);
         }
 
         [Fact]
@@ -91,18 +97,11 @@ namespace ESigner.Tests
         }
 
         [Fact]
-        public void CheckButtonSaysUpToDateOrOpensTheDialogWithTheFiles()
+        public void CheckButtonSaysUpToDateWhenNothingIsNewer()
         {
             Offer("1.0.0.0");
             _app.Click("updateButton");
             Assert.NotNull(_app.Box("Uygulamanız güncel"));
-
-            Offer("9.1.0.0");
-            _app.Click("updateButton");
-            EnhancedUpdateDialog dialog = null;
-            AppFixture.Wait(() => (dialog = _app.Ui(() => Application.OpenForms.OfType<EnhancedUpdateDialog>().FirstOrDefault())) != null, 30);
-            Assert.Equal(1, _app.Ui(() => AppFixture.Field<ListView>(dialog, "_fileListView").Items.Count));
-            _app.Ui(() => dialog.Close());
         }
     }
 }

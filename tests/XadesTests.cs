@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
 using System.Text;
@@ -37,7 +38,12 @@ namespace ESigner.Tests
             namespaces.AddNamespace("ds", SignedXml.XmlDsigNamespaceUrl);
             namespaces.AddNamespace("xades", "http://uri.etsi.org/01903/v1.3.2#");
             Assert.Equal("Çağrı ödedi", signed.SelectSingleNode("//ds:Object/fatura/not", namespaces).InnerText);
-            Assert.NotNull(signed.SelectSingleNode("//xades:SignedProperties/xades:SignedSignatureProperties/xades:SigningTime", namespaces));
+            var properties = signed.SelectSingleNode("//xades:SignedProperties/xades:SignedSignatureProperties", namespaces);
+            Assert.NotNull(properties.SelectSingleNode("xades:SigningTime", namespaces));
+            Assert.Equal(Convert.ToBase64String(SHA256.Create().ComputeHash(World.CardCert.GetEncoded())),
+                properties.SelectSingleNode("xades:SigningCertificate/xades:Cert/xades:CertDigest/ds:DigestValue", namespaces).InnerText);
+            Assert.Equal(World.CardCert.SerialNumber.ToString(),
+                properties.SelectSingleNode("xades:SigningCertificate/xades:Cert/xades:IssuerSerial/ds:X509SerialNumber", namespaces).InnerText);
             Assert.True(File.Exists(Path.Combine(World.AppFolder, "Signed", (string)answer["data"]["signedFileName"])));
         }
 

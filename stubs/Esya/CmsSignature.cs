@@ -9,7 +9,9 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Ess;
 using Org.BouncyCastle.Asn1.Pkcs;
+using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Math;
@@ -56,10 +58,18 @@ namespace tr.gov.tubitak.uekae.esya.api.cmssignature
             if (parameters.TryGetValue(EParameters.P_VALIDATE_CERTIFICATE_BEFORE_SIGNING, out var validate) && validate is true)
                 ((ValidationPolicy)parameters[EParameters.P_CERT_VALIDATION_POLICY]).validate(certificate);
 
+            // CAdES-BES names the signer certificate in a signed attribute (RFC 5035).
+            var cert = certificate.asBouncyCastle();
+            var certId = new EssCertIDv2(DigestUtilities.CalculateDigest("SHA-256", cert.GetEncoded()),
+                new IssuerSerial(new GeneralNames(new GeneralName(cert.IssuerDN)), new DerInteger(cert.SerialNumber)));
+            var signingCertificate = new Org.BouncyCastle.Asn1.Cms.Attribute(PkcsObjectIdentifiers.IdAASigningCertificateV2,
+                new DerSet(new SigningCertificateV2(new[] { certId })));
             var generator = new CmsSignedDataGenerator();
             generator.AddSignerInfoGenerator(new SignerInfoGeneratorBuilder()
-                .Build(new CardSignatureFactory(signer), certificate.asBouncyCastle()));
-            generator.AddCertificates(CollectionUtilities.CreateStore(new[] { certificate.asBouncyCastle() }));
+                .WithSignedAttributeGenerator(new DefaultSignedAttributeTableGenerator(
+                    new Org.BouncyCastle.Asn1.Cms.AttributeTable(new Asn1EncodableVector(signingCertificate))))
+                .Build(new CardSignatureFactory(signer), cert));
+            generator.AddCertificates(CollectionUtilities.CreateStore(new[] { cert }));
             var signedData = generator.Generate(new CmsProcessableByteArray(_content), true);
 
             if (type == ESignatureType.TYPE_ESXLong)

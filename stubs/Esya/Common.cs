@@ -2,7 +2,6 @@
 // members the program calls, doing their work with BouncyCastle.
 using System;
 using System.IO;
-using System.Xml.Linq;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Asn1.X9;
 using Org.BouncyCastle.Crypto.Parameters;
@@ -17,7 +16,6 @@ namespace tr.gov.tubitak.uekae.esya.api.common
     public class ESYAException : Exception
     {
         public ESYAException(string message) : base(message) { }
-        public ESYAException(string message, Exception inner) : base(message, inner) { }
     }
 }
 
@@ -43,10 +41,13 @@ namespace tr.gov.tubitak.uekae.esya.api.common.util
 {
     public static class LicenseUtil
     {
-        /// <summary>Reads the licence XML; a file that is not XML is refused.</summary>
+        /// <summary>
+        /// This stand-in cannot verify a licence, so, like the hub's licence stand-in, it refuses
+        /// every licence it is given.
+        /// </summary>
         public static void setLicenseXml(Stream stream)
         {
-            XDocument.Load(stream);
+            throw new ESYAException("The licence cannot be verified; it is refused");
         }
     }
 }

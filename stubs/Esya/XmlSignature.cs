@@ -1,6 +1,6 @@
 // Stand-in for the closed e-signature library's XML signature classes: an enveloping XML
-// signature over the embedded document, signed by the card's signer, with the signing time as a
-// signed (XAdES) property. Only the members the program calls.
+// signature over the embedded document, signed by the card's signer, with the signing time and the
+// signing certificate as signed (XAdES) properties. Only the members the program calls.
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -17,9 +17,7 @@ namespace tr.gov.tubitak.uekae.esya.api.xmlsignature.config
     /// <summary>The XML signature configuration file, loaded as it stands.</summary>
     public class Config
     {
-        public Config(string path) => Document = XDocument.Load(path);
-
-        public XDocument Document { get; }
+        public Config(string path) => XDocument.Load(path);
     }
 }
 
@@ -84,8 +82,10 @@ namespace tr.gov.tubitak.uekae.esya.api.xmlsignature
             qualifying.SetAttribute("Target", "#Signature-1");
             var signedProperties = Add(doc, qualifying, "xades:SignedProperties", Xades);
             signedProperties.SetAttribute("Id", "SignedProperties-1");
-            Add(doc, Add(doc, signedProperties, "xades:SignedSignatureProperties", Xades), "xades:SigningTime", Xades)
+            var signatureProperties = Add(doc, signedProperties, "xades:SignedSignatureProperties", Xades);
+            Add(doc, signatureProperties, "xades:SigningTime", Xades)
                 .InnerText = XmlConvert.ToString(SigningTime.ToUniversalTime(), XmlDateTimeSerializationMode.Utc);
+            AddSigningCertificate(doc, signatureProperties);
 
             AddReference(doc, signedInfo, documentObject, null);
             AddReference(doc, signedInfo, signedProperties, "http://uri.etsi.org/01903#SignedProperties");
@@ -94,6 +94,19 @@ namespace tr.gov.tubitak.uekae.esya.api.xmlsignature
         }
 
         public void write(Stream stream) => _signed.Save(stream);
+
+        /// <summary>XAdES-BES names the signer certificate by its SHA-256 digest and issuer serial.</summary>
+        private void AddSigningCertificate(XmlDocument doc, XmlElement signatureProperties)
+        {
+            var cert = Add(doc, Add(doc, signatureProperties, "xades:SigningCertificate", Xades), "xades:Cert", Xades);
+            var digest = Add(doc, cert, "xades:CertDigest", Xades);
+            Add(doc, digest, "ds:DigestMethod", Ds).SetAttribute("Algorithm", SignedXml.XmlDsigSHA256Url);
+            using var sha256 = SHA256.Create();
+            Add(doc, digest, "ds:DigestValue", Ds).InnerText = Convert.ToBase64String(sha256.ComputeHash(_certificate.getEncoded()));
+            var issuerSerial = Add(doc, cert, "xades:IssuerSerial", Xades);
+            Add(doc, issuerSerial, "ds:X509IssuerName", Ds).InnerText = _certificate.asX509Certificate2().IssuerName.Name;
+            Add(doc, issuerSerial, "ds:X509SerialNumber", Ds).InnerText = _certificate.asBouncyCastle().SerialNumber.ToString();
+        }
 
         private static XmlElement Add(XmlDocument doc, XmlNode parent, string name, string ns)
         {

@@ -89,7 +89,7 @@ namespace QuasaNo.ClientApp.AutoUpdate
                 foreach (var file in package.Files)
                 {
                     var fileResult = ReplaceFile(Path.Combine(extractDirectory, RelativePathOf(file)),
-                        Path.Combine(_applicationDirectory, RelativePathOf(file)), file.FileName, backups);
+                        Path.Combine(_applicationDirectory, RelativePathOf(file)), RelativePathOf(file), backups);
                     if (fileResult.ScheduledForRestart)
                         result.LockedFiles.Add(file.FileName);
                     else
@@ -201,13 +201,15 @@ namespace QuasaNo.ClientApp.AutoUpdate
             }
         }
 
-        private FileUpdateResult ReplaceFile(string source, string target, string fileName, List<BackupFile> backups)
+        /// <summary>Backup and staged copies keep the file's relative path, so that files of one name
+        /// in different folders do not overwrite each other's copy.</summary>
+        private FileUpdateResult ReplaceFile(string source, string target, string relativePath, List<BackupFile> backups)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             if (File.Exists(target))
             {
-                var backupPath = Path.Combine(_backupDirectory, $"{fileName}.{DateTime.Now:yyyyMMddHHmmss}.bak");
-                Directory.CreateDirectory(_backupDirectory);
+                var backupPath = Path.Combine(_backupDirectory, $"{relativePath}.{DateTime.Now:yyyyMMddHHmmss}.bak");
+                Directory.CreateDirectory(Path.GetDirectoryName(backupPath));
                 File.Copy(target, backupPath, true);
                 backups.Add(new BackupFile { OriginalPath = target, BackupPath = backupPath });
             }
@@ -219,10 +221,10 @@ namespace QuasaNo.ClientApp.AutoUpdate
             catch (IOException)
             {
                 // The file is in use: stage it and move it into place on restart.
-                Directory.CreateDirectory(_stagingDirectory);
-                var staged = Path.Combine(_stagingDirectory, fileName);
+                var staged = Path.Combine(_stagingDirectory, relativePath);
+                Directory.CreateDirectory(Path.GetDirectoryName(staged));
                 File.Copy(source, staged, true);
-                _scheduledFiles.Add(new ScheduledFile { TempSourcePath = staged, TargetPath = target, FileName = fileName });
+                _scheduledFiles.Add(new ScheduledFile { TempSourcePath = staged, TargetPath = target, FileName = relativePath });
                 return new FileUpdateResult { Success = true, ScheduledForRestart = true, TargetPath = target };
             }
         }
