@@ -48,12 +48,13 @@ namespace ESigner.Tests
         public void DialogsDownloadReplacesFilesAndKeepsEachBackupUnderItsPath()
         {
             // Two files of one name in different folders must not share a backup.
+            var mark = Guid.NewGuid().ToString("N");
             foreach (var folder in new[] { "tr", "en" })
             {
                 Directory.CreateDirectory(Path.Combine(_updates, "files", folder));
                 File.WriteAllText(Path.Combine(_updates, "files", folder, "same-name.txt"), "new " + folder);
                 Directory.CreateDirectory(Path.Combine(World.AppFolder, folder));
-                File.WriteAllText(Path.Combine(World.AppFolder, folder, "same-name.txt"), "old " + folder);
+                File.WriteAllText(Path.Combine(World.AppFolder, folder, "same-name.txt"), "old " + folder + mark);
             }
             Offer("9.1.0.0");
             _app.Click("updateButton");
@@ -71,7 +72,7 @@ namespace ESigner.Tests
             {
                 Assert.Equal("new " + folder, File.ReadAllText(Path.Combine(World.AppFolder, folder, "same-name.txt")));
                 Assert.Contains(Directory.GetFiles(Path.Combine(World.AppFolder, "Backup", folder), "same-name.txt.*.bak"),
-                    backup => File.ReadAllText(backup) == "old " + folder);
+                    backup => File.ReadAllText(backup) == "old " + folder + mark);
             }
             AppFixture.Wait(() => !_app.Ui(() => Application.OpenForms.OfType<EnhancedUpdateDialog>().Any()), 10);
         }
