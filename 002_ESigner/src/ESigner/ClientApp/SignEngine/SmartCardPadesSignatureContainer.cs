@@ -35,14 +35,9 @@ namespace ESigner.ClientApp.SignEngine
 
             // The byte range stands in the PDF itself, so the CMS leaves out its copy of it.
             var signedData = SignedData.GetInstance(ContentInfo.GetInstance(Asn1Object.FromByteArray(cms)).Content);
-            var certificates = new Asn1EncodableVector();
-            var seen = new HashSet<X509Certificate>();
-            foreach (var certificate in signedData.Certificates.Cast<Asn1Encodable>()
-                .Select(c => new X509Certificate(X509CertificateStructure.GetInstance(c))).Concat(_chain))
-            {
-                if (seen.Add(certificate))
-                    certificates.Add(certificate.CertificateStructure);
-            }
+            var certificates = signedData.Certificates.Cast<Asn1Encodable>()
+                .Select(c => new X509Certificate(X509CertificateStructure.GetInstance(c))).Concat(_chain)
+                .Distinct().Select(c => (Asn1Encodable)c.CertificateStructure).ToArray();
             var detached = new SignedData(signedData.DigestAlgorithms,
                 new ContentInfo(signedData.EncapContentInfo.ContentType, null),
                 new DerSet(certificates), signedData.CRLs, signedData.SignerInfos);

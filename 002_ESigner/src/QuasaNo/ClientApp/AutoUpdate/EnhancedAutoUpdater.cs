@@ -88,8 +88,9 @@ namespace QuasaNo.ClientApp.AutoUpdate
                 var result = new UpdateResult();
                 foreach (var file in package.Files)
                 {
-                    var fileResult = ReplaceFile(Path.Combine(extractDirectory, RelativePathOf(file)),
-                        Path.Combine(_applicationDirectory, RelativePathOf(file)), RelativePathOf(file), backups);
+                    var relativePath = RelativePathOf(file);
+                    var fileResult = ReplaceFile(Path.Combine(extractDirectory, relativePath),
+                        Path.Combine(_applicationDirectory, relativePath), relativePath, backups);
                     if (fileResult.ScheduledForRestart)
                         result.LockedFiles.Add(file.FileName);
                     else
