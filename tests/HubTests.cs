@@ -29,12 +29,14 @@ namespace ESigner.Tests
         [Fact]
         public void UpdateCertificatesButtonFetchesThemAgainAtTheSameVersion()
         {
+            var logs = Logs();
             File.Delete(RootCert);
 
             _app.Click("updateCertificateButton");
 
             Assert.NotNull(_app.Box("Sertifikalar başarıyla alındı"));
             AppFixture.Wait(() => File.Exists(RootCert), 10);
+            WaitForVersionControl(logs);
         }
 
         private static List<string> Logs()
@@ -43,6 +45,14 @@ namespace ESigner.Tests
             LogManager.Instance.LogAdded += (s, e) => { lock (logs) logs.Add(e.Message); };
             return logs;
         }
+
+        /// <summary>
+        /// The hub's licence answer ends in the dashboard's CompleteVersionControl, which opens the
+        /// first reader again; waiting for it keeps it out of the next test (which may point the
+        /// readers elsewhere).
+        /// </summary>
+        private static void WaitForVersionControl(List<string> logs) =>
+            AppFixture.Wait(() => { lock (logs) return logs.Contains("Smart card initialized successfully on slot 0"); }, 10);
 
         [Fact]
         public void UpdateLicenceButtonIsRefusedByTheHub()
@@ -53,6 +63,7 @@ namespace ESigner.Tests
 
             Assert.NotNull(_app.Box("Lisans başarıyla alındı"));
             AppFixture.Wait(() => { lock (logs) return logs.Contains("Invalid license file data received"); }, 10);
+            WaitForVersionControl(logs);
             Assert.False(File.Exists(Licence));
         }
 
