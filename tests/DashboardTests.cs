@@ -120,6 +120,12 @@ namespace ESigner.Tests
 
             _app.Ui(() => menu.Single(i => i.Text == "Göster").PerformClick());
             Assert.True(_app.Ui(() => _app.Dashboard.Visible));
+
+            // Under Mono, hiding and showing the window raises Load again: its version check two
+            // seconds later opens the first reader again, and its update check follows five seconds
+            // after that. The test lets them pass, as the fixture does at start, so that they do not
+            // reach into the next test.
+            Thread.Sleep(10000);
         }
 
         [Fact]

@@ -2,7 +2,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using ESigner.Business.Dtos.Signer;
 using ESigner.ClientApp.Helpers;
-using ESigner.ClientApp.Log;
 using ESigner.ClientApp.SignEngine;
 using Xunit;
 
@@ -29,7 +28,7 @@ namespace ESigner.Tests
         [Fact]
         public void UpdateCertificatesButtonFetchesThemAgainAtTheSameVersion()
         {
-            var logs = Logs();
+            var logs = AppFixture.Logs();
             File.Delete(RootCert);
 
             _app.Click("updateCertificateButton");
@@ -37,13 +36,6 @@ namespace ESigner.Tests
             Assert.NotNull(_app.Box("Sertifikalar başarıyla alındı"));
             AppFixture.Wait(() => File.Exists(RootCert), 10);
             WaitForVersionControl(logs);
-        }
-
-        private static List<string> Logs()
-        {
-            var logs = new List<string>();
-            LogManager.Instance.LogAdded += (s, e) => { lock (logs) logs.Add(e.Message); };
-            return logs;
         }
 
         /// <summary>
@@ -57,7 +49,7 @@ namespace ESigner.Tests
         [Fact]
         public void UpdateLicenceButtonIsRefusedByTheHub()
         {
-            var logs = Logs();
+            var logs = AppFixture.Logs();
 
             _app.Click("UpdateLicenseButton");
 
@@ -70,7 +62,7 @@ namespace ESigner.Tests
         [Fact]
         public void ALicenceFileIsRefusedByTheLibrary()
         {
-            var logs = Logs();
+            var logs = AppFixture.Logs();
             File.WriteAllText(Licence, "<license><owner>Test</owner></license>");
             try
             {

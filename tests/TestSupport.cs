@@ -202,6 +202,14 @@ namespace ESigner.Tests
             return found;
         }
 
+        /// <summary>The messages logged from now on.</summary>
+        public static List<string> Logs()
+        {
+            var logs = new List<string>();
+            ESigner.ClientApp.Log.LogManager.Instance.LogAdded += (s, e) => { lock (logs) logs.Add(e.Message); };
+            return logs;
+        }
+
         public static void Wait(Func<bool> condition, int seconds)
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
