@@ -63,6 +63,11 @@ namespace ESigner.Tests
             var logFile = Path.Combine(World.AppFolder, "Logs", $"log_{DateTime.Now:yyyy-MM-dd}.txt");
             AppFixture.Wait(() => File.Exists(logFile) && File.ReadAllText(logFile).Contains("warning " + mark), 10);
             Assert.DoesNotContain("info " + mark, File.ReadAllText(logFile));
+
+            // Warnings logged at once each get their line.
+            for (int i = 0; i < 50; i++)
+                Logger.Warning("burst " + mark);
+            AppFixture.Wait(() => LogManager.Instance.ReadLogFileAsync(DateTime.Now).Result.Count(line => line.Contains("burst " + mark)) == 50, 10);
         }
 
         [Fact]

@@ -64,7 +64,7 @@ namespace ESigner.Tests
         [Fact]
         public void GuiSignsADownloadedPdf()
         {
-            World.HubRequest("GUIPDF", "PadesSignature", "File", fileName: "belge.pdf", fileBase64: Convert.ToBase64String(Pdf()));
+            World.HubRequest("GUIPDF", "PadesSignature", "File", fileName: "BELGE.PDF", fileBase64: Convert.ToBase64String(Pdf()));
             Gui.Download(_app, "GUIPDF");
             Gui.EnterPin(_app, World.Pin);
 

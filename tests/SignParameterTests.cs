@@ -59,7 +59,7 @@ namespace ESigner.Tests
         }
 
         [Fact]
-        public void SanitizedCopyDropsPinAndFileOnly()
+        public void SanitizedCopyDropsPinFileDataAndTimeStampPassword()
         {
             var parameter = Valid();
             parameter.Pin = "123456";
@@ -70,8 +70,9 @@ namespace ESigner.Tests
 
             Assert.Null(copy.Pin);
             Assert.Null(copy.FileBase64);
-            Assert.Equal("secret", copy.TimeStamp.Password);
-            Assert.NotSame(parameter.TimeStamp, copy.TimeStamp);
+            Assert.Null(copy.Data);
+            Assert.Null(copy.TimeStamp.Password);
+            Assert.Equal("secret", parameter.TimeStamp.Password);
             Assert.Equal("123456", parameter.Pin);
         }
 

@@ -30,6 +30,11 @@ namespace ESigner.Tests
             manager.InitSmartCardManager(0);
             Assert.True(manager.IsInitialized);
             Assert.Equal(0, manager.CurrentSlotIndex);
+
+            // Opening the reader again closes the session it had open.
+            var card = AppFixture.Field<IBaseSmartCard>(manager, "_bsc");
+            manager.InitSmartCardManager(0);
+            Assert.Contains("CKR_SESSION_HANDLE_INVALID", Assert.ThrowsAny<Exception>(() => card.getSignatureCertificates()).Message);
         }
 
         [Fact]
@@ -60,11 +65,15 @@ namespace ESigner.Tests
             using var manager = new SmartCardManager();
             manager.InitSmartCardManager(0);
             var certificate = manager.GetSignatureCertificate(true);
+            var logs = AppFixture.Logs();
 
             var error = Assert.Throws<SmartCardException>(() => manager.GetSigner("000000", certificate));
 
             Assert.StartsWith("Login failed", error.Message);
             Assert.False(manager.IsLoggedIn);
+            // A wrong PIN is not tried again, so it costs the card one try.
+            lock (logs)
+                Assert.Single(logs, message => message.StartsWith("Login attempt"));
         }
 
         [Fact]

@@ -20,6 +20,10 @@ namespace ESigner.Tests
 
             Assert.Equal("PONG", (string)answer["type"]);
             Assert.Equal("r1", (string)answer["requestId"]);
+
+            // A browser page of the hub's site may connect; a page of another site may not.
+            Assert.Equal("PONG", (string)LocalApi.Send(new { type = "PING" }, World.HubUrl)["type"]);
+            Assert.ThrowsAny<Exception>(() => LocalApi.Send(new { type = "PING" }, "http://other.example"));
         }
     }
 }

@@ -238,9 +238,11 @@ namespace ESigner.Tests
     /// <summary>A web page's client of the local WebSocket API on 127.0.0.1:8765.</summary>
     public static class LocalApi
     {
-        public static JObject Send(string text)
+        public static JObject Send(string text, string origin = null)
         {
             using var socket = new ClientWebSocket();
+            if (origin != null)
+                socket.Options.SetRequestHeader("Origin", origin);
             socket.ConnectAsync(new Uri("ws://127.0.0.1:8765"), CancellationToken.None).Wait();
             socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(text)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
             using var received = new MemoryStream();
@@ -254,7 +256,7 @@ namespace ESigner.Tests
             return JObject.Parse(Encoding.UTF8.GetString(received.ToArray()));
         }
 
-        public static JObject Send(object message) => Send(Newtonsoft.Json.JsonConvert.SerializeObject(message));
+        public static JObject Send(object message, string origin = null) => Send(Newtonsoft.Json.JsonConvert.SerializeObject(message), origin);
     }
 
     public static class Gui

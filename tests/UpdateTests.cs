@@ -57,14 +57,19 @@ namespace ESigner.Tests
                 File.WriteAllText(Path.Combine(World.AppFolder, folder, "same-name.txt"), "old " + folder + mark);
             }
             Offer("9.1.0.0");
+            // A dialog closed without updating must not answer for the next one.
             _app.Click("updateButton");
-            EnhancedUpdateDialog dialog = null;
-            AppFixture.Wait(() => (dialog = _app.Ui(() => Application.OpenForms.OfType<EnhancedUpdateDialog>().FirstOrDefault())) != null, 30);
+            var closed = OpenDialog();
+            _app.Ui(() => AppFixture.Field<Button>(closed, "_cancelButton").PerformClick());
+            AppFixture.Wait(() => !_app.Ui(() => Application.OpenForms.OfType<EnhancedUpdateDialog>().Any()), 10);
+            _app.Click("updateButton");
+            var dialog = OpenDialog();
             Assert.Equal(3, _app.Ui(() => AppFixture.Field<ListView>(dialog, "_fileListView").Items.Count));
 
             _app.Ui(() => AppFixture.Field<Button>(dialog, "_downloadButton").PerformClick());
 
             Assert.NotNull(_app.Box("Güncelleme başarıyla tamamlandı!", 60));
+            Assert.Throws<TimeoutException>(() => _app.Box("Güncelleme başarıyla tamamlandı!", 3));
             Assert.Equal("new content", File.ReadAllText(_target));
             Assert.Contains(Directory.GetFiles(Path.Combine(World.AppFolder, "Backup"), "update-sample.txt.*.bak"),
                 backup => File.ReadAllText(backup) == "old content");
@@ -75,6 +80,13 @@ namespace ESigner.Tests
                     backup => File.ReadAllText(backup) == "old " + folder + mark);
             }
             AppFixture.Wait(() => !_app.Ui(() => Application.OpenForms.OfType<EnhancedUpdateDialog>().Any()), 10);
+        }
+
+        private EnhancedUpdateDialog OpenDialog()
+        {
+            EnhancedUpdateDialog dialog = null;
+            AppFixture.Wait(() => (dialog = _app.Ui(() => Application.OpenForms.OfType<EnhancedUpdateDialog>().FirstOrDefault())) != null, 30);
+            return dialog;
         }
 
         [Fact]

@@ -25,7 +25,9 @@ namespace ESigner.Tests
             var answer = LocalApi.Send(new
             {
                 type = "SIGN_REQUEST",
-                data = new { digitKey = "XML001", type = 3, requestType = 2, fileName = "fatura.xml", fileBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(Document)), pin = World.Pin, terminalIndex = 0 }
+                // A 60 KB invoice, so the request takes more than one read of the local server.
+                data = new { digitKey = "XML001", type = 3, requestType = 2, fileName = "fatura.xml", fileBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(
+                    Document.Replace("</fatura>", $"<kalemler>{new string('k', 60000)}</kalemler></fatura>"))), pin = World.Pin, terminalIndex = 0 }
             });
 
             Assert.True((bool)answer["success"], (string)answer["message"]);
@@ -73,10 +75,16 @@ namespace ESigner.Tests
 
             SignEngineHelper.GetXCadesConfig(new TimeStampParameter { Url = "http://tsa.test/?a=1&b=2", UserId = 77, Password = "p<w>" });
 
-            var server = XDocumentRoot(path).Element("timestamp-server");
+            var filled = Path.Combine(World.AppFolder, "Configs", "xmlsignature-config.request.xml");
+            var server = XDocumentRoot(filled).Element("timestamp-server");
             Assert.Equal("http://tsa.test/?a=1&b=2", server.Attribute("url").Value);
             Assert.Equal("77", server.Attribute("user-id").Value);
             Assert.Equal("p<w>", server.Attribute("password").Value);
+
+            // A later request with other settings gets them, and the template keeps its placeholders.
+            SignEngineHelper.GetXCadesConfig(new TimeStampParameter { Url = "http://other.test/", UserId = 5, Password = "" });
+            Assert.Equal("http://other.test/", XDocumentRoot(filled).Element("timestamp-server").Attribute("url").Value);
+            Assert.Equal(template, File.ReadAllText(path));
         }
 
         private static System.Xml.Linq.XElement XDocumentRoot(string path) => System.Xml.Linq.XDocument.Load(path).Root;

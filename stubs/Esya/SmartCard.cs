@@ -75,6 +75,7 @@ namespace tr.gov.tubitak.uekae.esya.api.smartcard.pkcs11
     public interface IBaseSmartCard
     {
         void openSession(long slot);
+        void closeSession();
         void login(string pin);
         void logout();
         List<byte[]> getSignatureCertificates();
@@ -96,6 +97,12 @@ namespace tr.gov.tubitak.uekae.esya.api.smartcard.pkcs11
             if (!File.Exists(_card.CardFile))
                 throw new PKCS11Exception("CKR_TOKEN_NOT_PRESENT");
             _sessionOpen = true;
+        }
+
+        public void closeSession()
+        {
+            _store = null;
+            _sessionOpen = false;
         }
 
         public void login(string pin)

@@ -148,10 +148,12 @@ namespace ESigner.Business.Dtos.Signer
         {
             var copy = JsonConvert.DeserializeObject<SignParameter>(JsonConvert.SerializeObject(this));
 
-            // Only Pin and the file content are cleared; TimeStamp.Password and Data are still
-            // copied.
+            // Pin, the file content, Data and TimeStamp.Password are cleared.
             copy.Pin = null;
             copy.FileBase64 = null;
+            copy.Data = null;
+            if (copy.TimeStamp != null)
+                copy.TimeStamp.Password = null;
 
             return copy;
         }

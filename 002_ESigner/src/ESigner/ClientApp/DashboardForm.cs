@@ -34,6 +34,7 @@ namespace ESigner.ClientApp
         private ContextMenuStrip trayMenu;
         private string toBeSignedFilesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ToBeSigned");
         private string signedFilesPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Signed");
+        private bool _safeClosing;
 
         public Dashboard(ESignerService eSignerService)
         {
@@ -785,7 +786,9 @@ namespace ESigner.ClientApp
                 return;
             }
 
-            signButton.Enabled = !isSigning;
+            // The button comes back only while a downloaded request is kept; a finished signing
+            // clears it.
+            signButton.Enabled = !isSigning && Parameter != null;
             slotComboBox.Enabled = !isSigning;
             digitKeyTextBox.Enabled = !isSigning;
             downloadPicture.Enabled = !isSigning;
@@ -894,6 +897,7 @@ namespace ESigner.ClientApp
                 {
                     _controller?.Cleanup();
                 }
+                _safeClosing = true;
                 Close();
             }
             catch (Exception ex)
@@ -1012,6 +1016,9 @@ namespace ESigner.ClientApp
 
         private void Dashboard_FormClosing(object sender, FormClosingEventArgs e)
         {
+            // SafeClose closes the form for real; Close reports that as UserClosing too.
+            if (_safeClosing)
+                return;
             // A dashboard that has a controller but is not the first open Dashboard is hidden
             // instead of closed. The close is cancelled, so the instance stays alive in the tray.
             if (_controller != null && !IsStandaloneMode())
@@ -1159,9 +1166,9 @@ namespace ESigner.ClientApp
                 try
                 {
                     string selectedItem = listBox1.SelectedItem.ToString();
-                    // Entries use the "date - name" format built in LoadSignedFiles. The last part
-                    // after splitting on " - " is taken as the file name inside the Signed folder.
-                    string[] parts = selectedItem.Split(new[] { " - " }, StringSplitOptions.None);
+                    // Entries use the "date - name" format built in LoadSignedFiles. Everything after
+                    // the first " - " is the file name inside the Signed folder.
+                    string[] parts = selectedItem.Split(new[] { " - " }, 2, StringSplitOptions.None);
 
                     if (parts.Length >= 2)
                     {
@@ -1305,7 +1312,18 @@ namespace ESigner.ClientApp
                 // The helper clears the flag when its version handler reads it, so it can tell a
                 // button press from the automatic request made at startup.
                 WebSocketHelper.manualTrigger = true;
-                await WebSocketHelper.GetRootCertificateVersionAsync();
+                try
+                {
+                    await WebSocketHelper.GetRootCertificateVersionAsync();
+                }
+                catch (Exception ex)
+                {
+                    WebSocketHelper.manualTrigger = false;
+                    certificateLabelButton.Text = "Alınamadı";
+                    certificateLabelButton.ForeColor = Color.DarkRed;
+                    MessageBox.Show($"Sertifikalar alınamadı: {ex.Message}", "Sertifika Kontrol", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
 
                 MessageBox.Show("Sertifikalar başarıyla alındı", "Sertifika Kontrol", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 

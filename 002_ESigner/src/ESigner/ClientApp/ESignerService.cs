@@ -28,8 +28,7 @@ namespace ESigner.ClientApp
         {
             try
             {
-                // This is set before start-up and stays true even if start-up throws; only
-                // Shutdown clears it.
+                // This is set before start-up; a start-up that throws and Shutdown clear it.
                 _running = true;
                 _cancellationTokenSource = new CancellationTokenSource();
                 
@@ -44,6 +43,7 @@ namespace ESigner.ClientApp
             }
             catch (Exception ex)
             {
+                _running = false;
                 // Đảm bảo lỗi được log rõ ràng
                 Logger.Error($"Error in StartAsync: {ex}");
                 // An exception from StartGuiModeAsync is logged there and again here, because both
@@ -79,8 +79,8 @@ namespace ESigner.ClientApp
                 Logger.Info("Starting WebSocket server...");
                 // The server starts only after the GUI is shown, so it is always handed a
                 // controller that already exists.
-                await StartWebSocketServerAsync();
-                Logger.Info($"WebSocket server started on port: {DEFAULT_PORT}");
+                if (await StartWebSocketServerAsync())
+                    Logger.Info($"WebSocket server started on port: {DEFAULT_PORT}");
                 Logger.Info("GUI mode initialization complete");
             }
             catch (Exception ex)
@@ -99,7 +99,7 @@ namespace ESigner.ClientApp
         /// <summary>
         /// Khởi động WebSocket server
         /// </summary>
-        private async Task StartWebSocketServerAsync()
+        private async Task<bool> StartWebSocketServerAsync()
         {
             try
             {
@@ -108,13 +108,15 @@ namespace ESigner.ClientApp
                 // The server is given the controller created above, so it always works on the same
                 // window the user sees.
                 await _webSocketServer.StartAsync(false);
+                return true;
             }
             catch (Exception ex)
             {
                 // A start failure is only logged here, not rethrown, so start-up carries on with
-                // the GUI alone and the caller still logs the port as started.
+                // the GUI alone; false keeps the caller from logging the port as started.
                 Logger.Error("Failed to start WebSocket server: " + ex.Message);
                 Logger.Error(ex.StackTrace);
+                return false;
             }
         }
 

@@ -104,7 +104,7 @@ namespace ESigner.ClientApp.Helpers
                     WebSocketPort = 8765,
                     EnableSystemTray = true,
                     LogLevel = "Information",
-                    AllowedOrigins = new[] { "*" },
+                    AllowedOrigins = new string[0],
                     RequireAuthentication = false,
                     MaxConnections = 100,
                     ConnectionTimeout = 90000,
@@ -250,7 +250,7 @@ namespace ESigner.ClientApp.Helpers
         public int WebSocketPort { get; set; } = 8765;
         public bool EnableSystemTray { get; set; } = true;
         public string LogLevel { get; set; } = "Information";
-        public string[] AllowedOrigins { get; set; } = new[] { "*" };
+        public string[] AllowedOrigins { get; set; } = new string[0];
         public bool RequireAuthentication { get; set; } = false;
         public int MaxConnections { get; set; } = 100;
         public int ConnectionTimeout { get; set; } = 90000;

@@ -77,15 +77,20 @@ namespace ESigner.ClientApp.Helpers
                 // Cancel any existing reconnect loop
                 _reconnectCts?.Cancel();
                 // The old loop is cancelled and a new token made; a loop that calls back into
-                // ConnectAsync cancels its own token this way and ends after that attempt.
+                // ConnectAsync cancels its own token this way, and goes on with the new token only
+                // when that connect fails.
                 _reconnectCts = new CancellationTokenSource();
 
-                // The earlier connection object is replaced without being stopped or disposed
-                // here.
-                _connection = new HubConnectionBuilder()
+                var previous = _connection;
+                var connection = _connection = new HubConnectionBuilder()
                     .WithUrl(hubUrl)
                     .WithAutomaticReconnect(ReconnectDelays) // Instant first retry, then 2s, 5s, 10s, 30s, 60s
                     .Build();
+
+                // The replaced connection is stopped and disposed, so it keeps no socket,
+                // reconnect or handlers of its own.
+                if (previous != null)
+                    await previous.DisposeAsync();
 
                 _connection.On<string>("SetSignParameter", (jsonData) =>
                 {
@@ -231,6 +236,9 @@ namespace ESigner.ClientApp.Helpers
                 // or after StopAsync.
                 _connection.Closed += async (error) =>
                 {
+                    // The close of a connection that was replaced is no news about the current one.
+                    if (connection != _connection)
+                        return;
                     Logger.Warning("WebSocket connection closed: " + (error?.Message ?? "Unknown reason"));
                     IsConnected = false;
                     UpdateUIConnectionStatus(false);
@@ -340,8 +348,8 @@ namespace ESigner.ClientApp.Helpers
 
                         if (MainWindow != null && !MainWindow.IsDisposed && !string.IsNullOrEmpty(_lastHubUrl))
                         {
-                            // This replaces _connection and cancels the token this loop holds, so
-                            // the loop stops at the next check whether or not the connect worked.
+                            // This replaces _connection and cancels the token this loop holds; a
+                            // connect that fails goes on below with the new token.
                             await WebSocketHelper.ConnectAsync(_lastHubUrl, MainWindow);
                             
                             if (IsConnected)
@@ -362,6 +370,9 @@ namespace ESigner.ClientApp.Helpers
                 {
                     Logger.Warning($"Auto-reconnect attempt #{attempt} failed: {ex.Message}");
                     IsConnected = false;
+                    // A failed ConnectAsync left an unstarted connection that raises no Closed, so
+                    // this loop keeps trying it, under the token ConnectAsync made.
+                    cancellationToken = _reconnectCts.Token;
                     // Loop continues — next attempt will be further out
                 }
             }

@@ -54,6 +54,7 @@ namespace ESigner.ClientApp.Log
 
         // Add lock object for thread safety
         private readonly object _lock = new object();
+        private readonly object _fileLock = new object();
 
         // Private constructor for singleton
         private LogManager()
@@ -121,8 +122,10 @@ namespace ESigner.ClientApp.Log
                     var filePath = Path.Combine(_logDirectory, fileName);
 
                     var logLine = FormatLogEntry(logEntry);
-                    // AppendAllText opens, appends and closes the file in one call
-                    File.AppendAllText(filePath, logLine + Environment.NewLine);
+                    // AppendAllText opens, appends and closes the file in one call; the lock keeps
+                    // two background writes from opening the file at once
+                    lock (_fileLock)
+                        File.AppendAllText(filePath, logLine + Environment.NewLine);
                 }
             }
             catch (Exception ex)
@@ -221,7 +224,9 @@ namespace ESigner.ClientApp.Log
             if (!File.Exists(filePath))
                 return new string[0];
 
-            return File.ReadAllLines(filePath);
+            // A read holds the file against writers, so it waits for a write and a write for it
+            lock (_fileLock)
+                return File.ReadAllLines(filePath);
         }
 
         public void CleanupOldLogs(int daysToKeep = 30)

@@ -97,8 +97,8 @@ namespace ESigner.ClientApp.SignEngine
                     Logger.Debug("Certificate obtained successfully");
                     
                     Logger.Debug("Getting signer from smart card");
-                    // The PIN is used here to open the signing session; Logout below runs only on
-                    // the success path, so an exception from addSigner skips it.
+                    // The PIN is used here to open the signing session; Logout below, or the catch
+                    // when addSigner throws, closes it.
                     BaseSigner signer = card.GetSigner(pinCode, certificate);
 
                     // Dökümanı imzala
@@ -157,6 +157,7 @@ namespace ESigner.ClientApp.SignEngine
             {
                 Logger.Error($"CAdES signing failed: {ex.Message}");
                 Logger.Error($"Stack trace: {ex.StackTrace}");
+                card.Logout();
                 
                 returnData.Success = false;
                 returnData.Message = ex.Message;

@@ -39,9 +39,8 @@ namespace ESigner.ClientApp.SignEngine
 
             try
             {
-                // The extension check uses Contains and is case-sensitive: ".pdf" passes, ".PDF"
-                // is rejected.
-                if (parameter.RequestType == SignRequestType.File && !string.IsNullOrEmpty(parameter.FileName) && Path.GetExtension(parameter.FileName).Contains("pdf") 
+                // The extension check uses Contains and ignores case: ".pdf" and ".PDF" pass.
+                if (parameter.RequestType == SignRequestType.File && !string.IsNullOrEmpty(parameter.FileName) && Path.GetExtension(parameter.FileName).ToLowerInvariant().Contains("pdf") 
                     && !string.IsNullOrEmpty(parameter.FileBase64))
                 {      
                     using (MemoryStream inputPdfStream = new MemoryStream(Convert.FromBase64String(parameter.FileBase64)))
@@ -123,6 +122,8 @@ namespace ESigner.ClientApp.SignEngine
             }
             catch (Exception ex)
             {
+                // A signing that threw after the card login must not leave the card logged in.
+                card.Logout();
                 returnData.Success = false;
                 returnData.Message = "İmzalama işleminde hata oluştu";
                 returnData.ExceptionMessage = ex.Message;

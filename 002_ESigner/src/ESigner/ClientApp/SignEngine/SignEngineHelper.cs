@@ -74,9 +74,8 @@ namespace ESigner.ClientApp.SignEngine
         }
 
         /// <summary>
-        /// The timestamp values are written into the shared config file itself and the placeholders
-        /// vanish after the first call, so later calls with different URL or credentials still read
-        /// the first ones.
+        /// The timestamp values are written into a copy of the config file, so its placeholders
+        /// stay and each call gets its own URL and credentials.
         /// </summary>
         public static Config GetXCadesConfig(TimeStampParameter parameter)
         {
@@ -85,6 +84,8 @@ namespace ESigner.ClientApp.SignEngine
             string configPath = Path.Combine(appDirectory, "Configs", "xmlsignature-config.xml");
 
             string content = File.ReadAllText(configPath);
+            configPath = Path.Combine(appDirectory, "Configs", "xmlsignature-config.request.xml");
+            File.WriteAllText(configPath, content);
 
             if (content.Contains("@TimeStampUrl"))
             {

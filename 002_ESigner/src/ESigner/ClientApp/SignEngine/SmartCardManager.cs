@@ -866,13 +866,14 @@ namespace ESigner.ClientApp.SignEngine
                     {
                         Logger.Warning($"Login attempt {attempt + 1} failed: {ex.Message}");
 
-                        // Earlier failures are only logged. The last one is wrapped in
-                        // SmartCardException with the card's exception as InnerException. With 3
-                        // attempts, attempts 1 and 2 log warnings and attempt 3 throws.
-                        if (attempt == _retryAttempts - 1)
+                        // Earlier failures are only logged. The last one, or a PKCS#11 answer of
+                        // the card such as a wrong PIN, which trying the same PIN again would only
+                        // repeat until the card blocks, is wrapped in SmartCardException with the
+                        // card's exception as InnerException.
+                        if (attempt == _retryAttempts - 1 || ex is PKCS11Exception)
                         {
-                            Logger.Error($"Login failed after {_retryAttempts} attempts: {ex.Message}");
-                            OnErrorOccurred($"Login failed after {_retryAttempts} attempts: {ex.Message}");
+                            Logger.Error($"Login failed after {attempt + 1} attempts: {ex.Message}");
+                            OnErrorOccurred($"Login failed after {attempt + 1} attempts: {ex.Message}");
                             throw new SmartCardException($"Login failed: {ex.Message}", ex);
                         }
                     }
@@ -933,8 +934,11 @@ namespace ESigner.ClientApp.SignEngine
                 _signer = null;
                 _signatureCert = null;
                 _encryptionCert = null;
-                // Only the reference is dropped here. EnsureInitialized fails until
+                // A logout that failed above must not carry its login over to the next session.
+                _isLoggedIn = false;
+                // The session is closed and the reference dropped. EnsureInitialized fails until
                 // InitSmartCardManager runs again.
+                _bsc?.closeSession();
                 _bsc = null;
                 _isInitialized = false;
                 // -1 marks no selected terminal, matching the field's initial value.

@@ -32,7 +32,8 @@ namespace ESigner.ClientApp.SignEngine
 
         public string GetSignatureAlgorithmName()
         {
-            return "SHA256withRSA";
+            // The key's algorithm; the digest is named by GetDigestAlgorithmName.
+            return "RSA";
         }
 
         public ISignatureMechanismParams GetSignatureMechanismParameters()

@@ -25,6 +25,7 @@ namespace ESigner.ClientApp.SignEngine
                 }
             };
 
+            string tempFile = null;
             try
             {
                 Logger.Info("Starting XAdES signing process for DigitKey: " + parameter.DigitKey);
@@ -51,7 +52,7 @@ namespace ESigner.ClientApp.SignEngine
                     Logger.Debug("Created output folder");
                 }
 
-                var tempFile = Path.Combine(inputFolder, fileName);
+                tempFile = Path.Combine(inputFolder, fileName);
                 File.Create(tempFile).Dispose();
                 Logger.Debug("Created temporary file: " + tempFile);
 
@@ -120,8 +121,15 @@ namespace ESigner.ClientApp.SignEngine
             {
                 Logger.Error("XAdES signing failed: " + ex.Message);
                 Logger.Error("Stack trace: " + ex.StackTrace);
+                card.Logout();
                 result.Success = false;
                 result.Message = ex.Message;
+            }
+            finally
+            {
+                // The document's temporary copy is needed only while signing.
+                if (tempFile != null)
+                    File.Delete(tempFile);
             }
 
             return result;

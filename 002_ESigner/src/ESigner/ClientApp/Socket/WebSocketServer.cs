@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -132,6 +133,20 @@ namespace ESigner.ClientApp.Socket
                 return false;
             }
 
+            // A browser names the page's origin; only the sign hub's site and the origins in the
+            // settings ("*" for any) may connect.
+            var originMatch = Regex.Match(request, @"^Origin:\s*(.+)$", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            var origin = originMatch.Groups[1].Value.Trim();
+            var allowedOrigins = (AppSettings.CurrentSettings.ServiceSettings.AllowedOrigins ?? new string[0])
+                .Concat(new[] { new Uri(AppSettings.CurrentSettings.WebSocketUrl).GetLeftPart(UriPartial.Authority) }).ToArray();
+            if (originMatch.Success && !allowedOrigins.Contains("*") && !allowedOrigins.Contains(origin, StringComparer.OrdinalIgnoreCase))
+            {
+                Logger.Warning("WebSocket handshake refused for origin: " + origin);
+                var refusal = Encoding.UTF8.GetBytes("HTTP/1.1 403 Forbidden\r\nContent-Length: 0\r\n\r\n");
+                await stream.WriteAsync(refusal, 0, refusal.Length);
+                return false;
+            }
+
             var webSocketKey = webSocketKeyMatch.Groups[1].Value.Trim();
             var responseKey = GenerateWebSocketAcceptKey(webSocketKey);
 
@@ -161,18 +176,25 @@ namespace ESigner.ClientApp.Socket
 
         private async Task HandleWebSocketFramesAsync(NetworkStream stream)
         {
-            var buffer = new byte[32768]; // Increased buffer for larger messages
+            var buffer = new byte[32768]; // Grows when a frame does not fit
+            var length = 0;
 
             while (_running)
             {
                 try
                 {
-                    var bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length);
+                    // A frame may take several reads, and one read may hold several frames, so the
+                    // bytes are kept until each whole frame is handled.
+                    if (length == buffer.Length) Array.Resize(ref buffer, buffer.Length * 2);
+                    var bytesRead = await stream.ReadAsync(buffer, length, buffer.Length - length);
                     if (bytesRead == 0) break;
+                    length += bytesRead;
 
-                    var frame = ParseWebSocketFrame(buffer, bytesRead);
-                    if (frame != null)
+                    WebSocketFrame frame;
+                    while ((frame = ParseWebSocketFrame(buffer, length, out var frameLength)) != null)
                     {
+                        Array.Copy(buffer, frameLength, buffer, 0, length - frameLength);
+                        length -= frameLength;
                         await HandleWebSocketFrameAsync(stream, frame);
                     }
                 }
@@ -184,8 +206,9 @@ namespace ESigner.ClientApp.Socket
             }
         }
 
-        private WebSocketFrame ParseWebSocketFrame(byte[] buffer, int length)
+        private WebSocketFrame ParseWebSocketFrame(byte[] buffer, int length, out int frameLength)
         {
+            frameLength = 0;
             if (length < 2) return null;
 
             int index = 0;
@@ -234,6 +257,7 @@ namespace ESigner.ClientApp.Socket
 
             var payload = new byte[payloadLength];
             Array.Copy(buffer, index, payload, 0, payloadLength);
+            frameLength = index + payloadLength;
 
             // Unmask payload if needed
             if (masked && maskingKey != null)

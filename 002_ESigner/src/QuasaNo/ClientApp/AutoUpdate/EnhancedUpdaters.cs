@@ -194,7 +194,7 @@ namespace QuasaNo.ClientApp.AutoUpdate
             // DownloadAndInstallUpdate, since an escaping one would reach the message loop.
             _downloadButton.Click += async (s, e) => await DownloadAndInstallUpdate();
             _installButton.Click += (s, e) => TestFileOperations();
-            _updater.DownloadProgress += (s, e) =>
+            EventHandler<ProgressEventArgs> progress = (s, e) =>
             {
                 try
                 {
@@ -229,7 +229,7 @@ namespace QuasaNo.ClientApp.AutoUpdate
                 }
             };
 
-            _updater.UpdateCompleted += (s, e) =>
+            EventHandler<UpdateCompletedEventArgs> completed = (s, e) =>
             {
                 try
                 {
@@ -248,7 +248,7 @@ namespace QuasaNo.ClientApp.AutoUpdate
                 }
             };
 
-            _updater.UpdateError += (s, e) =>
+            EventHandler<UpdateErrorEventArgs> error = (s, e) =>
             {
                 try
                 {
@@ -265,6 +265,17 @@ namespace QuasaNo.ClientApp.AutoUpdate
                 {
                     // Ignore error handling errors
                 }
+            };
+
+            // The updater is shared by every dialog, so a closed dialog stops listening to it.
+            _updater.DownloadProgress += progress;
+            _updater.UpdateCompleted += completed;
+            _updater.UpdateError += error;
+            FormClosed += (s, e) =>
+            {
+                _updater.DownloadProgress -= progress;
+                _updater.UpdateCompleted -= completed;
+                _updater.UpdateError -= error;
             };
         }
 
@@ -310,7 +321,15 @@ namespace QuasaNo.ClientApp.AutoUpdate
                         {
                             // Restart work is handed to the updater before Application.Exit,
                             // because exiting ends the message loop and this dialog.
-                            _updater.ExecuteUpdateOnRestart();
+                            try
+                            {
+                                _updater.ExecuteUpdateOnRestart();
+                            }
+                            catch (Exception ex)
+                            {
+                                MessageBox.Show($"Yeniden başlatma başlatılamadı: {ex.Message}", "Güncelleme Hatası", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                return;
+                            }
                             Application.Exit();
                         }
                         else
