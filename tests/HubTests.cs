@@ -26,6 +26,22 @@ namespace ESigner.Tests
         }
 
         [Fact]
+        public void AFailedConnectLeavesTheReconnectLoopRunning()
+        {
+            var logs = AppFixture.Logs();
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => _app.Ui(() => WebSocketHelper.ConnectAsync("http://127.0.0.1:9/signhub", _app.Dashboard)).Wait());
+                AppFixture.Wait(() => { lock (logs) return logs.Any(message => message.StartsWith("Auto-reconnect attempt #1")); }, 10);
+            }
+            finally
+            {
+                _app.Ui(() => WebSocketHelper.ConnectAsync(World.HubUrl + "/signhub", _app.Dashboard)).Wait();
+            }
+            Assert.True(WebSocketHelper.IsConnected);
+        }
+
+        [Fact]
         public void UpdateCertificatesButtonFetchesThemAgainAtTheSameVersion()
         {
             var logs = AppFixture.Logs();

@@ -1225,7 +1225,15 @@ namespace ESigner.ClientApp
             {
                 UpdateStatusMessage("Servise bağlanılıyor...");
             
-                await WebSocketHelper.ConnectAsync(AppSettings.CurrentSettings.WebSocketUrl, this);
+                try
+                {
+                    await WebSocketHelper.ConnectAsync(AppSettings.CurrentSettings.WebSocketUrl, this);
+                }
+                catch (Exception ex)
+                {
+                    // The helper has logged the failure; it is shown below as a failed connect.
+                    Logger.Warning($"Sunucu bağlantısı kurulamadı: {ex.Message}", "", "");
+                }
                 if (WebSocketHelper.IsConnected)
                 {
                     serverConnectionLabel.Text = "Var";

@@ -77,8 +77,7 @@ namespace ESigner.ClientApp.Helpers
                 // Cancel any existing reconnect loop
                 _reconnectCts?.Cancel();
                 // The old loop is cancelled and a new token made; a loop that calls back into
-                // ConnectAsync cancels its own token this way, and goes on with the new token only
-                // when that connect fails.
+                // ConnectAsync cancels its own token this way and ends after that attempt.
                 _reconnectCts = new CancellationTokenSource();
 
                 var previous = _connection;
@@ -279,6 +278,10 @@ namespace ESigner.ClientApp.Helpers
                 Logger.Error("WebSocket connection failed: " + ex.Message);
                 Logger.Error("Stack trace: " + ex.StackTrace);
                 IsConnected = false;
+                // A connection that never started raises no Closed, so the manual reconnect loop
+                // is started here instead.
+                if (!_isManualDisconnect)
+                    _ = Task.Run(() => ReconnectLoopAsync(_reconnectCts!.Token));
                 throw;
             }
         }
@@ -348,8 +351,9 @@ namespace ESigner.ClientApp.Helpers
 
                         if (MainWindow != null && !MainWindow.IsDisposed && !string.IsNullOrEmpty(_lastHubUrl))
                         {
-                            // This replaces _connection and cancels the token this loop holds; a
-                            // connect that fails goes on below with the new token.
+                            // This replaces _connection and cancels the token this loop holds, so
+                            // the loop stops at the next check whether or not the connect worked;
+                            // a connect that failed has started a loop of its own.
                             await WebSocketHelper.ConnectAsync(_lastHubUrl, MainWindow);
                             
                             if (IsConnected)
@@ -370,9 +374,6 @@ namespace ESigner.ClientApp.Helpers
                 {
                     Logger.Warning($"Auto-reconnect attempt #{attempt} failed: {ex.Message}");
                     IsConnected = false;
-                    // A failed ConnectAsync left an unstarted connection that raises no Closed, so
-                    // this loop keeps trying it, under the token ConnectAsync made.
-                    cancellationToken = _reconnectCts.Token;
                     // Loop continues — next attempt will be further out
                 }
             }
