@@ -1229,10 +1229,9 @@ namespace ESigner.ClientApp
                 {
                     await WebSocketHelper.ConnectAsync(AppSettings.CurrentSettings.WebSocketUrl, this);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // The helper has logged the failure; it is shown below as a failed connect.
-                    Logger.Warning($"Sunucu bağlantısı kurulamadı: {ex.Message}", "", "");
                 }
                 if (WebSocketHelper.IsConnected)
                 {
