@@ -70,7 +70,7 @@ namespace ESigner.Tests
         public void XmlConfigGetsTheRequestsTimeStampSettings()
         {
             var path = Path.Combine(World.AppFolder, "Configs", "xmlsignature-config.xml");
-            var template = File.ReadAllText(Path.Combine(World.AppFolder, "..", "..", "..", "..", "002_ESigner", "assets", "Configs", "xmlsignature-config.xml"));
+            var template = File.ReadAllText(Path.Combine(World.AppFolder, "..", "..", "..", "..", "ESigner", "assets", "Configs", "xmlsignature-config.xml"));
             File.WriteAllText(path, template);
 
             SignEngineHelper.GetXCadesConfig(new TimeStampParameter { Url = "http://tsa.test/?a=1&b=2", UserId = 77, Password = "p<w>" });

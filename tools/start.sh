@@ -23,5 +23,5 @@ settings=$RUN/config/ESigner/settings.json
 }
 JSON
 export ESIGNER_CARDS=$RUN/Cards
-app=$root/002_ESigner/bin/Debug/net48/ESigner.ClientApp.exe
+app=$root/ESigner/bin/Debug/net48/ESigner.ClientApp.exe
 if [ -n "${DISPLAY:-}" ]; then mono "$app"; else xvfb-run -a -s "-screen 0 1280x900x24" mono "$app"; fi
