@@ -1,21 +1,30 @@
+using System.Text;
+using System.Windows.Forms;
+using ESigner.Business.Dtos;
+using ESigner.Business.Dtos.Signer;
+using ESigner.ClientApp.Helpers;
+using ESigner.ClientApp.Log;
+using ESigner.ClientApp.SignEngine;
+using ESigner.Common.Enums;
+
 namespace ESigner.ClientApp
 {
     public class MainController
     {
-        private ESigner.ClientApp.SignEngine.SmartCardManager _smartCardManager;
+        private SmartCardManager _smartCardManager;
         private bool _isWebSocketConnected;
         private Dashboard _dashboard;
         private bool _isInitialized;
         private ESignerService _eSignerService;
 
-        public ESigner.ClientApp.SignEngine.SmartCardManager SmartCardManager => _smartCardManager;
+        public SmartCardManager SmartCardManager => _smartCardManager;
 
         public bool IsWebSocketConnected => _isWebSocketConnected;
 
         public bool IsInitialized => _isInitialized;
-        public event System.EventHandler<bool> ConnectionStatusChanged;
-        public event System.EventHandler<System.Collections.Generic.List<string>> TerminalsChanged;
-        public event System.EventHandler<string> ErrorOccurred;
+        public event EventHandler<bool> ConnectionStatusChanged;
+        public event EventHandler<List<string>> TerminalsChanged;
+        public event EventHandler<string> ErrorOccurred;
 
         private readonly object _lockObject = new object();
 
@@ -31,27 +40,27 @@ namespace ESigner.ClientApp
             }
         }
 
-        public async System.Threading.Tasks.Task ShowAsync()
+        public async Task ShowAsync()
         {
             try
             {
-                ESigner.ClientApp.Log.Logger.Debug("ShowAsync started...");
+                Logger.Debug("ShowAsync started...");
 
                 // Check if already running on STA thread
-                if (System.Threading.Thread.CurrentThread.GetApartmentState() != System.Threading.ApartmentState.STA)
+                if (Thread.CurrentThread.GetApartmentState() != ApartmentState.STA)
                 {
-                    throw new System.InvalidOperationException("ShowAsync must be called on STA thread for Windows Forms");
+                    throw new InvalidOperationException("ShowAsync must be called on STA thread for Windows Forms");
                 }
 
                 // Check if GUI already exists
                 if (_dashboard != null && !_dashboard.IsDisposed)
                 {
-                    ESigner.ClientApp.Log.Logger.Debug("Dashboard already exists, bringing to front...");
+                    Logger.Debug("Dashboard already exists, bringing to front...");
 
                     // Invoke on GUI thread
                     if (_dashboard.InvokeRequired)
                     {
-                        _dashboard.Invoke(new System.Action(ShowDashboardOnGuiThread));
+                        _dashboard.Invoke(new Action(ShowDashboardOnGuiThread));
                     }
                     else
                     {
@@ -61,52 +70,52 @@ namespace ESigner.ClientApp
                     return;
                 }
 
-                ESigner.ClientApp.Log.Logger.Debug("Creating Dashboard...");
+                Logger.Debug("Creating Dashboard...");
                 // Create and show dashboard
                 _dashboard = new Dashboard(_eSignerService);
                 _dashboard.SetController(this);
 
-                ESigner.ClientApp.Log.Logger.Info("Showing Dashboard...");
+                Logger.Info("Showing Dashboard...");
                 // Use Show instead of Application.Run for control
                 _dashboard.Show();
 
                 // Only logs; the form is shown with Show(), so no message loop is started here and
                 // the caller must already be running one.
-                if (System.Windows.Forms.Application.OpenForms.Count == 1)
+                if (Application.OpenForms.Count == 1)
                 {
-                    ESigner.ClientApp.Log.Logger.Debug("Setting as main application form");
+                    Logger.Debug("Setting as main application form");
                 }
 
                 // Start initialization in background (don't await - let GUI show first)
                 if (!_isInitialized)
                 {
-                    ESigner.ClientApp.Log.Logger.Info("Initializing controller...");
+                    Logger.Info("Initializing controller...");
                     // Fire-and-forget so the dashboard paints before slow card and server setup
                     // runs. Any failure is logged and raised through ErrorOccurred, never thrown
                     // back to the ShowAsync caller.
-                    _ = System.Threading.Tasks.Task.Run(async () =>
+                    _ = Task.Run(async () =>
                     {
                         try
                         {
                             await InitializeAsync();
-                            ESigner.ClientApp.Log.Logger.Info("Controller initialization completed successfully");
+                            Logger.Info("Controller initialization completed successfully");
                         }
-                        catch (System.Exception ex)
+                        catch (Exception ex)
                         {
-                            ESigner.ClientApp.Log.Logger.Error("Controller initialization failed: " + ex.Message);
+                            Logger.Error("Controller initialization failed: " + ex.Message);
                             OnErrorOccurred("Initialization error: " + ex.Message);
                         }
                     });
                 }
 
-                ESigner.ClientApp.Log.Logger.Info("GUI mode initialized successfully");
+                Logger.Info("GUI mode initialized successfully");
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                ESigner.ClientApp.Log.Logger.Error($"Error showing GUI: {ex}");
-                ESigner.ClientApp.Log.Logger.Error("Exception Type: " + ex.GetType().Name);
-                ESigner.ClientApp.Log.Logger.Error("Message: " + ex.Message);
-                ESigner.ClientApp.Log.Logger.Error("Stack Trace: " + ex.StackTrace);
+                Logger.Error($"Error showing GUI: {ex}");
+                Logger.Error("Exception Type: " + ex.GetType().Name);
+                Logger.Error("Message: " + ex.Message);
+                Logger.Error("Stack Trace: " + ex.StackTrace);
 
                 OnErrorOccurred("GUI initialization error: " + ex.Message);
                 throw;
@@ -118,34 +127,34 @@ namespace ESigner.ClientApp
         /// steps return, so a failure leaves it false and a later ShowAsync starts initialization
         /// again.
         /// </summary>
-        private async System.Threading.Tasks.Task InitializeAsync()
+        private async Task InitializeAsync()
         {
             lock (_lockObject)
             {
                 if (_isInitialized)
                 {
-                    ESigner.ClientApp.Log.Logger.Debug("Already initialized, skipping...");
+                    Logger.Debug("Already initialized, skipping...");
                     return;
                 }
             }
 
             try
             {
-                ESigner.ClientApp.Log.Logger.Info("Starting MainController initialization...");
+                Logger.Info("Starting MainController initialization...");
 
                 // Initialize SmartCardManager
-                ESigner.ClientApp.Log.Logger.Debug("About to initialize SmartCardManager...");
+                Logger.Debug("About to initialize SmartCardManager...");
                 await InitializeSmartCardManagerAsync();
-                ESigner.ClientApp.Log.Logger.Info("SmartCardManager initialization completed");
+                Logger.Info("SmartCardManager initialization completed");
 
                 // Initialize WebSocket client
-                ESigner.ClientApp.Log.Logger.Debug("About to initialize WebSocket client...");
+                Logger.Debug("About to initialize WebSocket client...");
                 await InitializeWebSocketClientAsync();
-                ESigner.ClientApp.Log.Logger.Info("WebSocket client initialization completed");
+                Logger.Info("WebSocket client initialization completed");
 
                 // Check current connection status
-                _isWebSocketConnected = ESigner.ClientApp.Helpers.WebSocketHelper.IsConnected;
-                ESigner.ClientApp.Log.Logger.Debug($"Connection status set to: {_isWebSocketConnected}");
+                _isWebSocketConnected = WebSocketHelper.IsConnected;
+                Logger.Debug($"Connection status set to: {_isWebSocketConnected}");
 
                 // The flag is written under the same lock as the early check above, so readers
                 // that take the lock see a consistent value.
@@ -154,45 +163,45 @@ namespace ESigner.ClientApp
                     _isInitialized = true;
                 }
 
-                ESigner.ClientApp.Log.Logger.Info("MainController initialized successfully");
+                Logger.Info("MainController initialized successfully");
                 OnConnectionStatusChanged(_isWebSocketConnected);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                ESigner.ClientApp.Log.Logger.Error("Error initializing MainController: " + ex.Message);
-                ESigner.ClientApp.Log.Logger.Error("Stack trace: " + ex.StackTrace);
+                Logger.Error("Error initializing MainController: " + ex.Message);
+                Logger.Error("Stack trace: " + ex.StackTrace);
                 OnErrorOccurred("Initialization error: " + ex.Message);
                 throw;
             }
         }
 
-        public async System.Threading.Tasks.Task InitializeSmartCardManagerAsync()
+        public async Task InitializeSmartCardManagerAsync()
         {
             try
             {
-                ESigner.ClientApp.Log.Logger.Debug("Creating SmartCardManager instance...");
+                Logger.Debug("Creating SmartCardManager instance...");
 
                 // Create instance on background thread to avoid blocking
-                await System.Threading.Tasks.Task.Run(() =>
+                await Task.Run(() =>
                 {
                     // The constructor may touch the card subsystem, so it runs off the calling
                     // thread.
-                    _smartCardManager = new ESigner.ClientApp.SignEngine.SmartCardManager();
-                    ESigner.ClientApp.Log.Logger.Debug("Smart card manager created successfully");
+                    _smartCardManager = new SmartCardManager();
+                    Logger.Debug("Smart card manager created successfully");
                 });
 
                 // Get terminals with timeout protection
-                ESigner.ClientApp.Log.Logger.Debug("Getting available terminals...");
+                Logger.Debug("Getting available terminals...");
                 var terminals = await GetAvailableTerminalsWithTimeoutAsync();
-                ESigner.ClientApp.Log.Logger.Info($"Found {terminals.Count} terminals");
+                Logger.Info($"Found {terminals.Count} terminals");
 
                 OnTerminalsChanged(terminals);
-                ESigner.ClientApp.Log.Logger.Debug("Terminal change notification sent");
+                Logger.Debug("Terminal change notification sent");
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                ESigner.ClientApp.Log.Logger.Error("Error initializing smart card manager: " + ex.Message);
-                ESigner.ClientApp.Log.Logger.Error("Stack trace: " + ex.StackTrace);
+                Logger.Error("Error initializing smart card manager: " + ex.Message);
+                Logger.Error("Stack trace: " + ex.StackTrace);
                 OnErrorOccurred("Smart card initialization error: " + ex.Message);
                 throw;
             }
@@ -202,51 +211,51 @@ namespace ESigner.ClientApp
         /// Never throws. A timeout, a null manager or an enumeration error all come back as an
         /// empty list, so callers cannot tell "no readers" from "enumeration failed".
         /// </summary>
-        private async System.Threading.Tasks.Task<System.Collections.Generic.List<string>> GetAvailableTerminalsWithTimeoutAsync()
+        private async Task<List<string>> GetAvailableTerminalsWithTimeoutAsync()
         {
             try
             {
-                ESigner.ClientApp.Log.Logger.Debug("Starting terminal enumeration with timeout...");
+                Logger.Debug("Starting terminal enumeration with timeout...");
 
                 // Create a timeout task
-                var timeoutTask = System.Threading.Tasks.Task.Delay(10000); // 10 second timeout
-                var terminalsTask = System.Threading.Tasks.Task.Run(() =>
+                var timeoutTask = Task.Delay(10000); // 10 second timeout
+                var terminalsTask = Task.Run(() =>
                 {
                     try
                     {
-                        ESigner.ClientApp.Log.Logger.Debug("Calling GetTerminals()...");
-                        var result = _smartCardManager?.GetTerminals() ?? new System.Collections.Generic.List<string>();
-                        ESigner.ClientApp.Log.Logger.Debug($"GetTerminals() returned {result.Count} terminals");
+                        Logger.Debug("Calling GetTerminals()...");
+                        var result = _smartCardManager?.GetTerminals() ?? new List<string>();
+                        Logger.Debug($"GetTerminals() returned {result.Count} terminals");
                         return result;
                     }
-                    catch (System.Exception ex)
+                    catch (Exception ex)
                     {
-                        ESigner.ClientApp.Log.Logger.Error("GetTerminals() threw exception: " + ex.Message);
+                        Logger.Error("GetTerminals() threw exception: " + ex.Message);
                         throw;
                     }
                 });
 
                 // Wait for either completion or timeout
-                var completedTask = await System.Threading.Tasks.Task.WhenAny(terminalsTask, timeoutTask);
+                var completedTask = await Task.WhenAny(terminalsTask, timeoutTask);
                 // On timeout the caller gets an empty list and one ErrorOccurred notice, not an
                 // exception.
                 if (completedTask == timeoutTask)
                 {
-                    ESigner.ClientApp.Log.Logger.Warning("Terminal enumeration timed out!");
+                    Logger.Warning("Terminal enumeration timed out!");
                     OnErrorOccurred("Terminal enumeration timed out");
-                    return new System.Collections.Generic.List<string>();
+                    return new List<string>();
                 }
 
                 return await terminalsTask;
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                ESigner.ClientApp.Log.Logger.Error("Error in GetAvailableTerminalsWithTimeoutAsync: " + ex.Message);
-                return new System.Collections.Generic.List<string>();
+                Logger.Error("Error in GetAvailableTerminalsWithTimeoutAsync: " + ex.Message);
+                return new List<string>();
             }
         }
 
-        private async System.Threading.Tasks.Task InitializeWebSocketClientAsync()
+        private async Task InitializeWebSocketClientAsync()
         {
             // Without a dashboard no connection is attempted and the status is left as it was,
             // because ConnectAsync is given the dashboard.
@@ -254,19 +263,19 @@ namespace ESigner.ClientApp
             {
                 try
                 {
-                    string wsUrl = ESigner.ClientApp.Helpers.AppSettings.CurrentSettings.WebSocketUrl;
-                    ESigner.ClientApp.Log.Logger.Info("Connecting to WebSocket");
+                    string wsUrl = AppSettings.CurrentSettings.WebSocketUrl;
+                    Logger.Info("Connecting to WebSocket");
 
                     // Add timeout for WebSocket connection
-                    var connectionTask = ESigner.ClientApp.Helpers.WebSocketHelper.ConnectAsync(wsUrl, _dashboard);
+                    var connectionTask = WebSocketHelper.ConnectAsync(wsUrl, _dashboard);
                     // The 5 second limit only stops waiting. connectionTask is not cancelled and
                     // may still finish later without this method updating the status.
-                    var timeoutTask = System.Threading.Tasks.Task.Delay(5000); // 5 second timeout
+                    var timeoutTask = Task.Delay(5000); // 5 second timeout
 
-                    var completedTask = await System.Threading.Tasks.Task.WhenAny(connectionTask, timeoutTask);
+                    var completedTask = await Task.WhenAny(connectionTask, timeoutTask);
                     if (completedTask == timeoutTask)
                     {
-                        ESigner.ClientApp.Log.Logger.Warning("WebSocket connection timed out");
+                        Logger.Warning("WebSocket connection timed out");
                         _isWebSocketConnected = false;
                         OnConnectionStatusChanged(false);
                         OnErrorOccurred("WebSocket connection timeout");
@@ -277,29 +286,29 @@ namespace ESigner.ClientApp
 
                     // Success is judged by the helper's IsConnected flag, not by ConnectAsync
                     // returning normally.
-                    if (ESigner.ClientApp.Helpers.WebSocketHelper.IsConnected)
+                    if (WebSocketHelper.IsConnected)
                     {
-                        ESigner.ClientApp.Log.Logger.Info("WebSocket client connected successfully");
+                        Logger.Info("WebSocket client connected successfully");
                         _isWebSocketConnected = true;
                         OnConnectionStatusChanged(true);
 
                         // The root certificate version is requested only after a confirmed
                         // connection.
-                        ESigner.ClientApp.Log.Logger.Debug("Getting root certificate version...");
-                        await ESigner.ClientApp.Helpers.WebSocketHelper.GetRootCertificateVersionAsync();
-                        ESigner.ClientApp.Log.Logger.Debug("Root certificate version obtained");
+                        Logger.Debug("Getting root certificate version...");
+                        await WebSocketHelper.GetRootCertificateVersionAsync();
+                        Logger.Debug("Root certificate version obtained");
                     }
                     else
                     {
-                        ESigner.ClientApp.Log.Logger.Warning("WebSocket client connection failed");
+                        Logger.Warning("WebSocket client connection failed");
                         _isWebSocketConnected = false;
                         OnConnectionStatusChanged(false);
                     }
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
-                    ESigner.ClientApp.Log.Logger.Error("WebSocket client connection failed: " + ex.Message);
-                    ESigner.ClientApp.Log.Logger.Error("Stack trace: " + ex.StackTrace);
+                    Logger.Error("WebSocket client connection failed: " + ex.Message);
+                    Logger.Error("Stack trace: " + ex.StackTrace);
                     _isWebSocketConnected = false;
                     OnConnectionStatusChanged(false);
                     OnErrorOccurred("WebSocket connection error: " + ex.Message);
@@ -307,22 +316,22 @@ namespace ESigner.ClientApp
             }
         }
 
-        public async System.Threading.Tasks.Task<System.Collections.Generic.List<string>> GetAvailableTerminalsAsync()
+        public async Task<List<string>> GetAvailableTerminalsAsync()
         {
             if (_smartCardManager == null)
             {
-                ESigner.ClientApp.Log.Logger.Debug("SmartCardManager not initialized, initializing now...");
+                Logger.Debug("SmartCardManager not initialized, initializing now...");
                 await InitializeSmartCardManagerAsync();
             }
 
             return await GetAvailableTerminalsWithTimeoutAsync();
         }
 
-        public System.Collections.Generic.List<string> GetAvailableTerminals()
+        public List<string> GetAvailableTerminals()
         {
             if (_smartCardManager == null)
             {
-                ESigner.ClientApp.Log.Logger.Debug("SmartCardManager not initialized for sync call");
+                Logger.Debug("SmartCardManager not initialized for sync call");
                 // Blocks the calling thread until the manager is created and readers are
                 // enumerated. A failure surfaces as an AggregateException from Wait().
                 InitializeSmartCardManagerAsync().Wait();
@@ -330,35 +339,35 @@ namespace ESigner.ClientApp
 
             try
             {
-                ESigner.ClientApp.Log.Logger.Debug("Getting terminals synchronously...");
+                Logger.Debug("Getting terminals synchronously...");
                 var result = _smartCardManager.GetTerminals();
-                ESigner.ClientApp.Log.Logger.Debug($"Sync GetTerminals returned {result.Count} terminals");
+                Logger.Debug($"Sync GetTerminals returned {result.Count} terminals");
                 return result;
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                ESigner.ClientApp.Log.Logger.Error("Error getting terminals: " + ex.Message);
+                Logger.Error("Error getting terminals: " + ex.Message);
                 OnErrorOccurred("Terminal enumeration error: " + ex.Message);
-                return new System.Collections.Generic.List<string>();
+                return new List<string>();
             }
         }
 
-        public async System.Threading.Tasks.Task<bool> IsCardPresentInTerminalAsync(int terminalIndex)
+        public async Task<bool> IsCardPresentInTerminalAsync(int terminalIndex)
         {
             if (_smartCardManager == null)
             {
                 return false;
             }
 
-            return await System.Threading.Tasks.Task.Run(() =>
+            return await Task.Run(() =>
             {
                 try
                 {
                     return _smartCardManager.IsCardPresent(terminalIndex);
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
-                    ESigner.ClientApp.Log.Logger.Error("Error checking card presence: " + ex.Message);
+                    Logger.Error("Error checking card presence: " + ex.Message);
                     return false;
                 }
             });
@@ -379,14 +388,14 @@ namespace ESigner.ClientApp
         /// Re-enumerates readers on each call so the index is checked against the current list.
         /// Out-of-range input returns a message string rather than throwing.
         /// </summary>
-        public async System.Threading.Tasks.Task<string> GetTerminalInfoAsync(int terminalIndex)
+        public async Task<string> GetTerminalInfoAsync(int terminalIndex)
         {
             if (_smartCardManager == null)
             {
                 return "Smart card manager not initialized";
             }
 
-            return await System.Threading.Tasks.Task.Run(() =>
+            return await Task.Run(() =>
             {
                 try
                 {
@@ -399,9 +408,9 @@ namespace ESigner.ClientApp
                     }
                     return "Invalid terminal index";
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
-                    ESigner.ClientApp.Log.Logger.Error("Error getting terminal info: " + ex.Message);
+                    Logger.Error("Error getting terminal info: " + ex.Message);
                     return "Error: " + ex.Message;
                 }
             });
@@ -421,11 +430,11 @@ namespace ESigner.ClientApp
         /// Does nothing until the manager exists, so it cannot be used to create one. Listeners get
         /// the list through TerminalsChanged before the dashboard is told to redraw.
         /// </summary>
-        public async System.Threading.Tasks.Task RefreshTerminalsAsync()
+        public async Task RefreshTerminalsAsync()
         {
             try
             {
-                ESigner.ClientApp.Log.Logger.Debug("Refreshing terminals...");
+                Logger.Debug("Refreshing terminals...");
 
                 if (_smartCardManager != null)
                 {
@@ -437,12 +446,12 @@ namespace ESigner.ClientApp
                         _dashboard.RefreshTerminals();
                     }
 
-                    ESigner.ClientApp.Log.Logger.Info($"Terminals refreshed: {terminals.Count} found");
+                    Logger.Info($"Terminals refreshed: {terminals.Count} found");
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                ESigner.ClientApp.Log.Logger.Error("Error refreshing terminals: " + ex.Message);
+                Logger.Error("Error refreshing terminals: " + ex.Message);
                 OnErrorOccurred("Terminal refresh error: " + ex.Message);
             }
         }
@@ -451,17 +460,17 @@ namespace ESigner.ClientApp
         /// Every failure path returns Success = false with a message instead of throwing.
         /// Exceptions are also raised through ErrorOccurred.
         /// </summary>
-        public async System.Threading.Tasks.Task<ESigner.Business.Dtos.FunctionResultWithData<ESigner.Business.Dtos.Signer.CompleteSign>> ProcessSigningRequestAsync(ESigner.Business.Dtos.Signer.SignParameter signParam)
+        public async Task<FunctionResultWithData<CompleteSign>> ProcessSigningRequestAsync(SignParameter signParam)
         {
             try
             {
-                ESigner.ClientApp.Log.Logger.Info("Processing signing request for digitKey: " + signParam.DigitKey);
+                Logger.Info("Processing signing request for digitKey: " + signParam.DigitKey);
 
                 // Validate input
                 var validation = signParam.Validate();
                 if (!validation.IsValid)
                 {
-                    return new ESigner.Business.Dtos.FunctionResultWithData<ESigner.Business.Dtos.Signer.CompleteSign>
+                    return new FunctionResultWithData<CompleteSign>
                     {
                         Success = false,
                         Message = $"Validation failed: {validation}"
@@ -472,7 +481,7 @@ namespace ESigner.ClientApp
                 // if validation passes.
                 if (string.IsNullOrEmpty(signParam.Pin))
                 {
-                    return new ESigner.Business.Dtos.FunctionResultWithData<ESigner.Business.Dtos.Signer.CompleteSign>
+                    return new FunctionResultWithData<CompleteSign>
                     {
                         Success = false,
                         Message = "PIN is required"
@@ -494,10 +503,10 @@ namespace ESigner.ClientApp
                 }
 
                 // Get the appropriate signing engine based on SignTypeEnum
-                var engine = ESigner.ClientApp.SignEngine.SignEngineHelper.GetSignEngine(signParam.Type);
+                var engine = SignEngineHelper.GetSignEngine(signParam.Type);
                 if (engine == null)
                 {
-                    return new ESigner.Business.Dtos.FunctionResultWithData<ESigner.Business.Dtos.Signer.CompleteSign>
+                    return new FunctionResultWithData<CompleteSign>
                     {
                         Success = false,
                         Message = $"Unsupported signature type: {signParam.Type}"
@@ -510,7 +519,7 @@ namespace ESigner.ClientApp
                     var availableTerminals = await GetAvailableTerminalsAsync();
                     if (signParam.TerminalIndex.Value >= availableTerminals.Count)
                     {
-                        return new ESigner.Business.Dtos.FunctionResultWithData<ESigner.Business.Dtos.Signer.CompleteSign>
+                        return new FunctionResultWithData<CompleteSign>
                         {
                             Success = false,
                             Message = $"Invalid terminal index: {signParam.TerminalIndex.Value}"
@@ -520,7 +529,7 @@ namespace ESigner.ClientApp
                     // The index is checked against a fresh enumeration, so a reader unplugged
                     // since the UI listed it is reported as invalid here.
                     _smartCardManager.InitSmartCardManager(signParam.TerminalIndex.Value);
-                    ESigner.ClientApp.Log.Logger.Info($"Using terminal {signParam.TerminalIndex.Value}: {availableTerminals[signParam.TerminalIndex.Value]}");
+                    Logger.Info($"Using terminal {signParam.TerminalIndex.Value}: {availableTerminals[signParam.TerminalIndex.Value]}");
                 }
 
                 // Check if card is present
@@ -529,7 +538,7 @@ namespace ESigner.ClientApp
                     bool cardPresent = await IsCardPresentInTerminalAsync(signParam.TerminalIndex.Value);
                     if (!cardPresent)
                     {
-                        return new ESigner.Business.Dtos.FunctionResultWithData<ESigner.Business.Dtos.Signer.CompleteSign>
+                        return new FunctionResultWithData<CompleteSign>
                         {
                             Success = false,
                             Message = "No smart card detected in the selected terminal"
@@ -538,7 +547,7 @@ namespace ESigner.ClientApp
                 }
 
                 // Perform the signing operation
-                var result = await System.Threading.Tasks.Task.Run(() =>
+                var result = await Task.Run(() =>
                 {
                     try
                     {
@@ -547,12 +556,12 @@ namespace ESigner.ClientApp
                         {
                             if (!string.IsNullOrEmpty(signParam.Data))
                             {
-                                byte[] dataBytes = System.Text.Encoding.UTF8.GetBytes(signParam.Data);
-                                signParam.FileBase64 = System.Convert.ToBase64String(dataBytes);
+                                byte[] dataBytes = Encoding.UTF8.GetBytes(signParam.Data);
+                                signParam.FileBase64 = Convert.ToBase64String(dataBytes);
                             }
                             else
                             {
-                                return new ESigner.Business.Dtos.FunctionResultWithData<ESigner.Business.Dtos.Signer.CompleteSign>
+                                return new FunctionResultWithData<CompleteSign>
                                 {
                                     Success = false,
                                     Message = "No file or data content provided for signing"
@@ -564,50 +573,48 @@ namespace ESigner.ClientApp
                         // XmlSignature gives .xml, PadesSignature gives .pdf, CadesSignature gives
                         // .p7s, and any other type gives .txt. For example, "3f2c…e1.pdf". Any
                         // FileName the caller supplied is overwritten.
-                        signParam.FileName = $"{System.Guid.NewGuid().ToString()}{(signParam.Type == ESigner.Common.Enums.SignTypeEnum.XmlSignature ? ".xml" : signParam.Type == ESigner.Common.Enums.SignTypeEnum.PadesSignature ? ".pdf" : signParam.Type == ESigner.Common.Enums.SignTypeEnum.CadesSignature ? ".p7s" : ".txt")}";
+                        signParam.FileName = $"{Guid.NewGuid()}{(signParam.Type == SignTypeEnum.XmlSignature ? ".xml" : signParam.Type == SignTypeEnum.PadesSignature ? ".pdf" : signParam.Type == SignTypeEnum.CadesSignature ? ".p7s" : ".txt")}";
 
                         // A caller-supplied timestamp setting wins. Otherwise the settings are
                         // used, with fallbacks when the URL or password is null.
                         if (signParam.TimeStamp == null)
                         {
-                            signParam.TimeStamp = new ESigner.Business.Dtos.Signer.TimeStampParameter
+                            signParam.TimeStamp = new TimeStampParameter
                             {
-                                Url = ESigner.ClientApp.Helpers.AppSettings.CurrentSettings.TimeStampUrl ?? "http://zd.kamusm.gov.tr",
-                                Password = ESigner.ClientApp.Helpers.AppSettings.CurrentSettings.TimeStampPassword ?? "",
-                                UserId = ESigner.ClientApp.Helpers.AppSettings.CurrentSettings.TimeStampUserId
+                                Url = AppSettings.CurrentSettings.TimeStampUrl ?? "http://zd.kamusm.gov.tr",
+                                Password = AppSettings.CurrentSettings.TimeStampPassword ?? "",
+                                UserId = AppSettings.CurrentSettings.TimeStampUserId
                             };
                         }
 
                         // Call the signing engine
-                        var signingResult = engine.Sign(signParam, signParam.Pin, _smartCardManager);
-
-                        return signingResult;
+                        return engine.Sign(signParam, signParam.Pin, _smartCardManager);
                     }
-                    catch (System.Exception ex)
+                    catch (Exception ex)
                     {
-                        ESigner.ClientApp.Log.Logger.Error("Signing engine error: " + ex.Message);
+                        Logger.Error("Signing engine error: " + ex.Message);
                         throw;
                     }
                 });
 
-                ESigner.ClientApp.Log.Logger.Info("Signing completed successfully");
+                Logger.Info("Signing completed successfully");
 
                 // Success and Message are the engine's own, so a failed signing is not reported
                 // as a success.
-                return new ESigner.Business.Dtos.FunctionResultWithData<ESigner.Business.Dtos.Signer.CompleteSign>
+                return new FunctionResultWithData<CompleteSign>
                 {
                     Success = result.Success,
                     Message = result.Message,
                     Data = result.Data // Extract the CompleteSign from FunctionResultWithData
                 };
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                ESigner.ClientApp.Log.Logger.Error("Signing failed: " + ex.Message);
-                ESigner.ClientApp.Log.Logger.Error(ex.StackTrace);
+                Logger.Error("Signing failed: " + ex.Message);
+                Logger.Error(ex.StackTrace);
                 OnErrorOccurred("Signing error: " + ex.Message);
 
-                return new ESigner.Business.Dtos.FunctionResultWithData<ESigner.Business.Dtos.Signer.CompleteSign>
+                return new FunctionResultWithData<CompleteSign>
                 {
                     Success = false,
                     Message = "Signing failed: " + ex.Message
@@ -615,7 +622,7 @@ namespace ESigner.ClientApp
             }
         }
 
-        public ESigner.Business.Dtos.FunctionResultWithData<ESigner.Business.Dtos.Signer.CompleteSign> ProcessSigningRequestSync(ESigner.Business.Dtos.Signer.SignParameter signParam)
+        public FunctionResultWithData<CompleteSign> ProcessSigningRequestSync(SignParameter signParam)
         {
             var task = ProcessSigningRequestAsync(signParam);
             task.Wait();
@@ -632,7 +639,7 @@ namespace ESigner.ClientApp
             {
                 _isWebSocketConnected = connected;
                 OnConnectionStatusChanged(connected);
-                ESigner.ClientApp.Log.Logger.Info("WebSocket connection status changed: " + (connected ? "Connected" : "Disconnected"));
+                Logger.Info("WebSocket connection status changed: " + (connected ? "Connected" : "Disconnected"));
             }
         }
 
@@ -640,22 +647,22 @@ namespace ESigner.ClientApp
         /// Reconnects only while a dashboard exists. The result is read from the helper after
         /// ConnectAsync, and any exception counts as disconnected.
         /// </summary>
-        public async System.Threading.Tasks.Task<bool> ReconnectWebSocketAsync()
+        public async Task<bool> ReconnectWebSocketAsync()
         {
             try
             {
                 if (_dashboard != null)
                 {
-                    await ESigner.ClientApp.Helpers.WebSocketHelper.ConnectAsync(ESigner.ClientApp.Helpers.AppSettings.CurrentSettings.WebSocketUrl, _dashboard);
-                    bool connected = ESigner.ClientApp.Helpers.WebSocketHelper.IsConnected;
+                    await WebSocketHelper.ConnectAsync(AppSettings.CurrentSettings.WebSocketUrl, _dashboard);
+                    bool connected = WebSocketHelper.IsConnected;
                     SetWebSocketConnectionStatus(connected);
                     return connected;
                 }
                 return false;
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                ESigner.ClientApp.Log.Logger.Error("WebSocket reconnection failed: " + ex.Message);
+                Logger.Error("WebSocket reconnection failed: " + ex.Message);
                 SetWebSocketConnectionStatus(false);
                 OnErrorOccurred("WebSocket reconnection error: " + ex.Message);
                 return false;
@@ -666,7 +673,7 @@ namespace ESigner.ClientApp
         /// Creates the dashboard through ShowAsync when none is alive; otherwise it only raises the
         /// existing window on its own thread.
         /// </summary>
-        public async System.Threading.Tasks.Task ShowGuiAsync()
+        public async Task ShowGuiAsync()
         {
             if (_dashboard == null || _dashboard.IsDisposed)
             {
@@ -676,7 +683,7 @@ namespace ESigner.ClientApp
             {
                 if (_dashboard.InvokeRequired)
                 {
-                    _dashboard.Invoke(new System.Action(() => _dashboard.BringToFront()));
+                    _dashboard.Invoke(new Action(() => _dashboard.BringToFront()));
                 }
                 else
                 {
@@ -698,25 +705,25 @@ namespace ESigner.ClientApp
                     ConnectionStatusChanged(this, connected);
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                ESigner.ClientApp.Log.Logger.Error("Error in ConnectionStatusChanged event: " + ex.Message);
+                Logger.Error("Error in ConnectionStatusChanged event: " + ex.Message);
             }
         }
 
-        protected virtual void OnTerminalsChanged(System.Collections.Generic.List<string> terminals)
+        protected virtual void OnTerminalsChanged(List<string> terminals)
         {
             try
             {
-                ESigner.ClientApp.Log.Logger.Debug($"Firing TerminalsChanged event with {terminals.Count} terminals");
+                Logger.Debug($"Firing TerminalsChanged event with {terminals.Count} terminals");
                 if (TerminalsChanged != null)
                 {
                     TerminalsChanged(this, terminals);
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                ESigner.ClientApp.Log.Logger.Error("Error in TerminalsChanged event: " + ex.Message);
+                Logger.Error("Error in TerminalsChanged event: " + ex.Message);
             }
         }
 
@@ -724,15 +731,15 @@ namespace ESigner.ClientApp
         {
             try
             {
-                ESigner.ClientApp.Log.Logger.Warning("Firing ErrorOccurred event: " + error);
+                Logger.Warning("Firing ErrorOccurred event: " + error);
                 if (ErrorOccurred != null)
                 {
                     ErrorOccurred(this, error);
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                ESigner.ClientApp.Log.Logger.Error("Error in ErrorOccurred event: " + ex.Message);
+                Logger.Error("Error in ErrorOccurred event: " + ex.Message);
             }
         }
 
@@ -740,14 +747,14 @@ namespace ESigner.ClientApp
         /// Terminals are probed one at a time. Each GetTerminalInfoAsync enumerates readers again,
         /// so n terminals cost about n+1 enumerations.
         /// </summary>
-        public async System.Threading.Tasks.Task<System.Collections.Generic.Dictionary<string, object>> GetStatusInfoAsync()
+        public async Task<Dictionary<string, object>> GetStatusInfoAsync()
         {
             var terminals = await GetAvailableTerminalsAsync();
-            var terminalInfo = new System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>>();
+            var terminalInfo = new List<Dictionary<string, object>>();
 
             for (int i = 0; i < terminals.Count; i++)
             {
-                terminalInfo.Add(new System.Collections.Generic.Dictionary<string, object>
+                terminalInfo.Add(new Dictionary<string, object>
                 {
                     { "index", i },
                     { "name", terminals[i] },
@@ -756,7 +763,7 @@ namespace ESigner.ClientApp
                 });
             }
 
-            return new System.Collections.Generic.Dictionary<string, object>
+            return new Dictionary<string, object>
             {
                 { "isInitialized", _isInitialized },
                 { "isWebSocketConnected", _isWebSocketConnected },
@@ -764,10 +771,10 @@ namespace ESigner.ClientApp
                 { "terminals", terminalInfo },
                 { "smartCardManagerAvailable", _smartCardManager != null },
                 { "guiAvailable", _dashboard != null && !_dashboard.IsDisposed },
-                { "appSettings", new System.Collections.Generic.Dictionary<string, object>
+                { "appSettings", new Dictionary<string, object>
                     {
-                        { "webSocketUrl", ESigner.ClientApp.Helpers.AppSettings.CurrentSettings.WebSocketUrl },
-                        { "servicePort", ESigner.ClientApp.Helpers.AppSettings.CurrentSettings.ServiceSettings?.WebSocketPort ?? 8765 }
+                        { "webSocketUrl", AppSettings.CurrentSettings.WebSocketUrl },
+                        { "servicePort", AppSettings.CurrentSettings.ServiceSettings?.WebSocketPort ?? 8765 }
                     }
                 }
             };
@@ -781,7 +788,7 @@ namespace ESigner.ClientApp
         {
             try
             {
-                ESigner.ClientApp.Log.Logger.Info("Starting MainController cleanup...");
+                Logger.Info("Starting MainController cleanup...");
 
                 // Dispose smart card manager
                 if (_smartCardManager != null)
@@ -797,7 +804,7 @@ namespace ESigner.ClientApp
                     // marshal through Invoke, which blocks until the close completes.
                     if (_dashboard.InvokeRequired)
                     {
-                        _dashboard.Invoke(new System.Action(() => _dashboard.SafeClose(true)));
+                        _dashboard.Invoke(new Action(() => _dashboard.SafeClose(true)));
                     }
                     else
                     {
@@ -809,11 +816,11 @@ namespace ESigner.ClientApp
                 _isInitialized = false;
                 _isWebSocketConnected = false;
 
-                ESigner.ClientApp.Log.Logger.Info("MainController cleanup completed");
+                Logger.Info("MainController cleanup completed");
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                ESigner.ClientApp.Log.Logger.Error("Error during cleanup: " + ex.Message);
+                Logger.Error("Error during cleanup: " + ex.Message);
             }
         }
 
