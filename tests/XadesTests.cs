@@ -73,7 +73,7 @@ namespace ESigner.Tests
             var template = File.ReadAllText(Path.Combine(World.AppFolder, "..", "..", "..", "..", "ESigner", "assets", "Configs", "xmlsignature-config.xml"));
             File.WriteAllText(path, template);
 
-            SignEngineHelper.GetXCadesConfig(new TimeStampParameter { Url = "http://tsa.test/?a=1&b=2", UserId = 77, Password = "p<w>" });
+            SignEngineHelper.GetXadesConfig(new TimeStampParameter { Url = "http://tsa.test/?a=1&b=2", UserId = 77, Password = "p<w>" });
 
             var filled = Path.Combine(World.AppFolder, "Configs", "xmlsignature-config.request.xml");
             var server = XDocumentRoot(filled).Element("timestamp-server");
@@ -82,7 +82,7 @@ namespace ESigner.Tests
             Assert.Equal("p<w>", server.Attribute("password").Value);
 
             // A later request with other settings gets them, and the template keeps its placeholders.
-            SignEngineHelper.GetXCadesConfig(new TimeStampParameter { Url = "http://other.test/", UserId = 5, Password = "" });
+            SignEngineHelper.GetXadesConfig(new TimeStampParameter { Url = "http://other.test/", UserId = 5, Password = "" });
             Assert.Equal("http://other.test/", XDocumentRoot(filled).Element("timestamp-server").Attribute("url").Value);
             Assert.Equal(template, File.ReadAllText(path));
         }

@@ -35,7 +35,7 @@ namespace ESigner.ClientApp.SignEngine
 
                 string appDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 string folderPath = Path.Combine(appDirectory, "ToBeSigned");
-                string pdfWorkingPath = Path.Combine(appDirectory, "Signed");
+                string signedFolderPath = Path.Combine(appDirectory, "Signed");
 
                 if (!Directory.Exists(folderPath))
                 {
@@ -43,9 +43,9 @@ namespace ESigner.ClientApp.SignEngine
                     Logger.Debug("Created input folder");
                 }
 
-                if (!Directory.Exists(pdfWorkingPath))
+                if (!Directory.Exists(signedFolderPath))
                 {
-                    Directory.CreateDirectory(pdfWorkingPath);
+                    Directory.CreateDirectory(signedFolderPath);
                     Logger.Debug("Created output folder");
                 }
 
@@ -57,7 +57,7 @@ namespace ESigner.ClientApp.SignEngine
                 if (parameter.RequestType == SignRequestType.Data && !String.IsNullOrEmpty(parameter.Data))
                 {
                     Logger.Debug("Processing data-based signing request");
-                    data = new SignableByteArray(System.Text.Encoding.UTF8.GetBytes(parameter.Data));
+                    data = new SignableByteArray(Encoding.UTF8.GetBytes(parameter.Data));
                     Logger.Debug($"Data content size: {parameter.Data.Length} characters");
                 }
                 else if (parameter.RequestType == SignRequestType.File && !String.IsNullOrEmpty(parameter.FileBase64))
@@ -79,16 +79,16 @@ namespace ESigner.ClientApp.SignEngine
                     Dictionary<string, object> signParameters = new Dictionary<string, object>();
                     // Certificate validation is skipped before signing; the X-Long type still
                     // pulls validation data through the policy set below.
-                    signParameters[global::tr.gov.tubitak.uekae.esya.api.cmssignature.attribute.EParameters.P_VALIDATE_CERTIFICATE_BEFORE_SIGNING] = false;
+                    signParameters[EParameters.P_VALIDATE_CERTIFICATE_BEFORE_SIGNING] = false;
                     bool checkQCStatement = true;
 
                     // Timestamp ve certifika doğrulama ayarları
                     Logger.Debug("Setting up timestamp and certificate validation");
-                    signParameters[global::tr.gov.tubitak.uekae.esya.api.cmssignature.attribute.EParameters.P_TSS_INFO] =
+                    signParameters[EParameters.P_TSS_INFO] =
                         SignEngineHelper.GetTSSettings(parameter.TimeStamp);
                     // Reads the policy file from disk on every signing call, and may rewrite that
                     // file first (see ReplacePolicy).
-                    signParameters[global::tr.gov.tubitak.uekae.esya.api.cmssignature.attribute.EParameters.P_CERT_VALIDATION_POLICY] =
+                    signParameters[EParameters.P_CERT_VALIDATION_POLICY] =
                         SignEngineHelper.GetPolicy();
 
                     // Akıllı karttaki sertifikayı al
@@ -107,7 +107,7 @@ namespace ESigner.ClientApp.SignEngine
                     // needs the timestamp server and the policy's certificate sources to be
                     // reachable.
                     signedDocument.addSigner(
-                        global::tr.gov.tubitak.uekae.esya.api.cmssignature.signature.ESignatureType.TYPE_ESXLong,
+                        ESignatureType.TYPE_ESXLong,
                         certificate,
                         signer,
                         null,
@@ -134,9 +134,9 @@ namespace ESigner.ClientApp.SignEngine
                     Logger.Debug($"Generated output filename: {returnData.Data.SignedFileName}");
 
                     // İmzalanmış dökümanı dosyaya kaydet
-                    string imzalanmisPdfYol = Path.Combine(pdfWorkingPath, returnData.Data.SignedFileName);
-                    File.WriteAllBytes(imzalanmisPdfYol, bSignedData);
-                    Logger.Debug($"Signed file saved to: {imzalanmisPdfYol}");
+                    string signedFilePath = Path.Combine(signedFolderPath, returnData.Data.SignedFileName);
+                    File.WriteAllBytes(signedFilePath, bSignedData);
+                    Logger.Debug($"Signed file saved to: {signedFilePath}");
 
                     returnData.Success = true;
                     returnData.Message = "İmzalama işlemi başarıyla tamamlandı.";

@@ -50,14 +50,14 @@ namespace ESigner.ClientApp.SignEngine
                         using (var reader = new PdfReader(inputPdfStream))
                         {
                             PdfSigner signer = new PdfSigner(reader, signedPdfStream, new StampingProperties());
-                            byte[] hello = Encoding.ASCII.GetBytes("test");
-                            byte[] hashB = DigestUtil.digest(DigestAlg.SHA256, hello);
+                            byte[] testData = Encoding.ASCII.GetBytes("test");
+                            byte[] testDigest = DigestUtil.digest(DigestAlg.SHA256, testData);
                             var ts = new TSClient();
                             var settings = new TSSettings(parameter.TimeStamp.Url, parameter.TimeStamp.UserId, parameter.TimeStamp.Password, DigestAlg.SHA256);
                             // A timestamp request is made over a fixed digest before signing, so a
                             // failing or misconfigured TSA aborts signing here; the token itself
                             // is not used afterwards.
-                            var timeStamp = ts.timestamp( hashB, settings).getContentInfo().getEncoded();
+                            var timeStamp = ts.timestamp( testDigest, settings).getContentInfo().getEncoded();
 
                             ECertificate cert = card.GetSignatureCertificate(true);
                             var x509 = cert.asX509Certificate2();

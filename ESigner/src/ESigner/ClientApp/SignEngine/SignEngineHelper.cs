@@ -37,8 +37,7 @@ namespace ESigner.ClientApp.SignEngine
         {
             using (var policyStream = new FileStream(ReplacePolicy(), FileMode.Open, FileAccess.Read))
             {
-                var valPolicy =PolicyReader.readValidationPolicy(policyStream);
-                return valPolicy;
+                return PolicyReader.readValidationPolicy(policyStream);
             }
         }
 
@@ -68,16 +67,14 @@ namespace ESigner.ClientApp.SignEngine
 
         public static TSSettings GetTSSettings(TimeStampParameter parameter)
         {
-            
-            var setting = new TSSettings(parameter.Url, parameter.UserId, parameter.Password);
-            return setting;
+            return new TSSettings(parameter.Url, parameter.UserId, parameter.Password);
         }
 
         /// <summary>
         /// The timestamp values are written into a copy of the config file, so its placeholders
         /// stay and each call gets its own URL and credentials.
         /// </summary>
-        public static Config GetXCadesConfig(TimeStampParameter parameter)
+        public static Config GetXadesConfig(TimeStampParameter parameter)
         {
             ReplacePolicy();
             string appDirectory = AppDomain.CurrentDomain.BaseDirectory;
@@ -107,8 +104,7 @@ namespace ESigner.ClientApp.SignEngine
                 File.WriteAllText(configPath, content);
             }
 
-            var config = new Config(configPath);
-            return config;
+            return new Config(configPath);
         }
 
     }

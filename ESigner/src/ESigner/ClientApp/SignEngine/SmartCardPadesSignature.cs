@@ -5,6 +5,7 @@ using tr.gov.tubitak.uekae.esya.api.asn.x509;
 using tr.gov.tubitak.uekae.esya.api.cmssignature;
 using tr.gov.tubitak.uekae.esya.api.cmssignature.attribute;
 using tr.gov.tubitak.uekae.esya.api.cmssignature.signature;
+using tr.gov.tubitak.uekae.esya.api.common.crypto;
 using ESigner.Business.Dtos.Signer;
 
 namespace ESigner.ClientApp.SignEngine
@@ -47,12 +48,12 @@ namespace ESigner.ClientApp.SignEngine
             BaseSignedData bs = new BaseSignedData();
             bs.addContent(signableByteArray);
 
-            var parameters = new System.Collections.Generic.Dictionary<string, object>();
+            var parameters = new Dictionary<string, object>();
             parameters[EParameters.P_VALIDATE_CERTIFICATE_BEFORE_SIGNING] = true;
             parameters[EParameters.P_TSS_INFO] = SignEngineHelper.GetTSSettings(TimeStamp);
             parameters[EParameters.P_CERT_VALIDATION_POLICY] = SignEngineHelper.GetPolicy();
 
-            tr.gov.tubitak.uekae.esya.api.common.crypto.BaseSigner signer = CardManager.GetSigner(PinCode, Certificate);
+            BaseSigner signer = CardManager.GetSigner(PinCode, Certificate);
 
             bs.addSigner(ESignatureType.TYPE_BES, Certificate, signer, null, parameters);
             CardManager.Logout();

@@ -2,6 +2,7 @@ using ESigner.Business.Dtos;
 using ESigner.Business.Dtos.Signer;
 using ESigner.ClientApp;
 using ESigner.ClientApp.Log;
+using ESigner.Common.Enums;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,7 +15,7 @@ namespace ESigner.ClientApp.SignEngine
 {
     public class XadesSignEngine : ISignEngine
     {
-        public Business.Dtos.FunctionResultWithData<CompleteSign> Sign(SignParameter parameter, string pinCode, SmartCardManager card)
+        public FunctionResultWithData<CompleteSign> Sign(SignParameter parameter, string pinCode, SmartCardManager card)
         {
             FunctionResultWithData<CompleteSign> result = new FunctionResultWithData<CompleteSign>
             {
@@ -56,7 +57,7 @@ namespace ESigner.ClientApp.SignEngine
                 File.Create(tempFile).Dispose();
                 Logger.Debug("Created temporary file: " + tempFile);
 
-                if (parameter.RequestType == ESigner.Common.Enums.SignRequestType.File)
+                if (parameter.RequestType == SignRequestType.File)
                 {
                     Logger.Debug("Processing file-based signing request");
                     var bytes = Convert.FromBase64String(parameter.FileBase64);
@@ -75,7 +76,7 @@ namespace ESigner.ClientApp.SignEngine
                 Logger.Debug("Certificate obtained successfully");
 
                 Logger.Debug("Creating XAdES context and signature");
-                XMLSignature signature = new XMLSignature(new Context { Config = SignEngineHelper.GetXCadesConfig(parameter.TimeStamp) });
+                XMLSignature signature = new XMLSignature(new Context { Config = SignEngineHelper.GetXadesConfig(parameter.TimeStamp) });
 
                 signature.SigningTime = DateTime.UtcNow;
                 Logger.Debug($"Signature time set to: {signature.SigningTime}");
