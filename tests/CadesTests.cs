@@ -97,9 +97,9 @@ namespace ESigner.Tests
             var result = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(World.Completed("GUI001")[0]));
             Assert.True((bool)result["Success"]);
             var name = (string)result["Data"]["SignedFileName"];
-            _app.Ui(() => AppFixture.Field<TabControl>(_app.Dashboard, "tabControl1").SelectedIndex = 0);
-            _app.Ui(() => AppFixture.Field<TabControl>(_app.Dashboard, "tabControl1").SelectedIndex = 1);
-            Assert.Contains(_app.Ui(() => AppFixture.Field<ListBox>(_app.Dashboard, "listBox1").Items.Cast<object>().Select(i => i.ToString()).ToList()),
+            _app.Ui(() => AppFixture.Field<TabControl>(_app.Dashboard, "mainTabControl").SelectedIndex = 0);
+            _app.Ui(() => AppFixture.Field<TabControl>(_app.Dashboard, "mainTabControl").SelectedIndex = 1);
+            Assert.Contains(_app.Ui(() => AppFixture.Field<ListBox>(_app.Dashboard, "signedFilesListBox").Items.Cast<object>().Select(i => i.ToString()).ToList()),
                 item => item.EndsWith(name));
         }
 

@@ -18,7 +18,7 @@ namespace ESigner.Tests
 
         private void Tab(string name) => _app.Ui(() =>
         {
-            var tabs = Control<TabControl>("tabControl1");
+            var tabs = Control<TabControl>("mainTabControl");
             tabs.SelectedIndex = 0;
             tabs.SelectedTab = tabs.TabPages[name];
         });
@@ -94,7 +94,7 @@ namespace ESigner.Tests
 
             Tab("SignPage");
 
-            var items = _app.Ui(() => Control<ListBox>("listBox1").Items.Cast<object>().Select(i => i.ToString()).ToList());
+            var items = _app.Ui(() => Control<ListBox>("signedFilesListBox").Items.Cast<object>().Select(i => i.ToString()).ToList());
             Assert.EndsWith(" - newest.p7s", items[0]);
             Assert.EndsWith(" - older.p7s", items[1]);
         }

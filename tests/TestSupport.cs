@@ -263,7 +263,7 @@ namespace ESigner.Tests
     {
         public static void Download(AppFixture app, string code)
         {
-            app.Ui(() => AppFixture.Field<TabControl>(app.Dashboard, "tabControl1").SelectedIndex = 1);
+            app.Ui(() => AppFixture.Field<TabControl>(app.Dashboard, "mainTabControl").SelectedIndex = 1);
             app.Ui(() => AppFixture.Field<TextBox>(app.Dashboard, "digitKeyTextBox").Text = code);
             app.Click("downloadPicture");
             Assert.NotNull(app.Box("İmza isteği bulundu"));

@@ -2,7 +2,7 @@ namespace ESigner.ClientApp
 {
     partial class Dashboard
     {
-        private System.Windows.Forms.TabControl tabControl1;
+        private System.Windows.Forms.TabControl mainTabControl;
         private System.Windows.Forms.TabPage HomePage;
         private System.Windows.Forms.TabPage SignPage;
         private System.Windows.Forms.TabPage SettingsPage;
@@ -29,7 +29,7 @@ namespace ESigner.ClientApp
         private System.Windows.Forms.Button openLogsFolder;
         private System.Windows.Forms.GroupBox groupBox2;
         private System.Windows.Forms.GroupBox signedGroupBox;
-        private System.Windows.Forms.ListBox listBox1;
+        private System.Windows.Forms.ListBox signedFilesListBox;
         private System.Windows.Forms.Button refreshLogsButton;
         private System.Windows.Forms.GroupBox homePageInfoGroupBox;
         private System.Windows.Forms.Label label8;
@@ -63,7 +63,7 @@ namespace ESigner.ClientApp
         {
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Dashboard));
-            tabControl1 = new System.Windows.Forms.TabControl();
+            mainTabControl = new System.Windows.Forms.TabControl();
             HomePage = new System.Windows.Forms.TabPage();
             groupBox1 = new System.Windows.Forms.GroupBox();
             updateButton = new System.Windows.Forms.Button();
@@ -105,7 +105,7 @@ namespace ESigner.ClientApp
             label21 = new System.Windows.Forms.Label();
             SignPage = new System.Windows.Forms.TabPage();
             signedGroupBox = new System.Windows.Forms.GroupBox();
-            listBox1 = new System.Windows.Forms.ListBox();
+            signedFilesListBox = new System.Windows.Forms.ListBox();
             signGroupBox = new System.Windows.Forms.GroupBox();
             pinGroup = new System.Windows.Forms.GroupBox();
             pinDisplayLabel = new System.Windows.Forms.Label();
@@ -139,7 +139,7 @@ namespace ESigner.ClientApp
             connectionStatusLabel = new System.Windows.Forms.Label();
             connectionStatusIndicator = new System.Windows.Forms.Label();
             signProgressBar = new System.Windows.Forms.ProgressBar();
-            tabControl1.SuspendLayout();
+            mainTabControl.SuspendLayout();
             HomePage.SuspendLayout();
             groupBox1.SuspendLayout();
             homePageInfoGroupBox.SuspendLayout();
@@ -158,27 +158,27 @@ namespace ESigner.ClientApp
             connectionStatusPanel.SuspendLayout();
             SuspendLayout();
             // 
-            // tabControl1
+            // mainTabControl
             // 
-            tabControl1.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
-            tabControl1.Controls.Add(HomePage);
-            tabControl1.Controls.Add(SignPage);
-            tabControl1.Controls.Add(LogPage);
-            tabControl1.Controls.Add(SettingsPage);
-            tabControl1.Controls.Add(AboutPage);
-            tabControl1.Font = new System.Drawing.Font("Segoe UI", 10F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
-            tabControl1.HotTrack = true;
-            tabControl1.ImageList = imageList1;
-            tabControl1.ItemSize = new System.Drawing.Size(100, 24);
-            tabControl1.Location = new System.Drawing.Point(0, 0);
-            tabControl1.Margin = new System.Windows.Forms.Padding(0);
-            tabControl1.Name = "tabControl1";
-            tabControl1.RightToLeftLayout = true;
-            tabControl1.SelectedIndex = 0;
-            tabControl1.Size = new System.Drawing.Size(586, 390);
-            tabControl1.TabIndex = 0;
-            tabControl1.DrawItem += tabControl1_DrawItem;
-            tabControl1.SelectedIndexChanged += tabControl1_SelectedIndexChanged;
+            mainTabControl.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+            mainTabControl.Controls.Add(HomePage);
+            mainTabControl.Controls.Add(SignPage);
+            mainTabControl.Controls.Add(LogPage);
+            mainTabControl.Controls.Add(SettingsPage);
+            mainTabControl.Controls.Add(AboutPage);
+            mainTabControl.Font = new System.Drawing.Font("Segoe UI", 10F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
+            mainTabControl.HotTrack = true;
+            mainTabControl.ImageList = imageList1;
+            mainTabControl.ItemSize = new System.Drawing.Size(100, 24);
+            mainTabControl.Location = new System.Drawing.Point(0, 0);
+            mainTabControl.Margin = new System.Windows.Forms.Padding(0);
+            mainTabControl.Name = "mainTabControl";
+            mainTabControl.RightToLeftLayout = true;
+            mainTabControl.SelectedIndex = 0;
+            mainTabControl.Size = new System.Drawing.Size(586, 390);
+            mainTabControl.TabIndex = 0;
+            mainTabControl.DrawItem += mainTabControl_DrawItem;
+            mainTabControl.SelectedIndexChanged += mainTabControl_SelectedIndexChanged;
             // 
             // HomePage
             // 
@@ -689,7 +689,7 @@ namespace ESigner.ClientApp
             // 
             // signedGroupBox
             // 
-            signedGroupBox.Controls.Add(listBox1);
+            signedGroupBox.Controls.Add(signedFilesListBox);
             signedGroupBox.ForeColor = System.Drawing.Color.FromArgb(30, 41, 59);
             signedGroupBox.Location = new System.Drawing.Point(6, 113);
             signedGroupBox.Name = "signedGroupBox";
@@ -698,18 +698,18 @@ namespace ESigner.ClientApp
             signedGroupBox.TabStop = false;
             signedGroupBox.Text = "İmzalanan Dokümanlar";
             // 
-            // listBox1
+            // signedFilesListBox
             // 
-            listBox1.Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
-            listBox1.FormattingEnabled = true;
-            listBox1.HorizontalScrollbar = true;
-            listBox1.Location = new System.Drawing.Point(0, 25);
-            listBox1.Margin = new System.Windows.Forms.Padding(0);
-            listBox1.Name = "listBox1";
-            listBox1.ScrollAlwaysVisible = true;
-            listBox1.Size = new System.Drawing.Size(255, 199);
-            listBox1.TabIndex = 0;
-            listBox1.MouseDoubleClick += listBox1_MouseDoubleClick;
+            signedFilesListBox.Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
+            signedFilesListBox.FormattingEnabled = true;
+            signedFilesListBox.HorizontalScrollbar = true;
+            signedFilesListBox.Location = new System.Drawing.Point(0, 25);
+            signedFilesListBox.Margin = new System.Windows.Forms.Padding(0);
+            signedFilesListBox.Name = "signedFilesListBox";
+            signedFilesListBox.ScrollAlwaysVisible = true;
+            signedFilesListBox.Size = new System.Drawing.Size(255, 199);
+            signedFilesListBox.TabIndex = 0;
+            signedFilesListBox.MouseDoubleClick += signedFilesListBox_MouseDoubleClick;
             // 
             // signGroupBox
             // 
@@ -1115,7 +1115,7 @@ namespace ESigner.ClientApp
             Controls.Add(signProgressBar);
             Controls.Add(connectionStatusPanel);
             Controls.Add(statusBarPanel);
-            Controls.Add(tabControl1);
+            Controls.Add(mainTabControl);
             ForeColor = System.Drawing.Color.FromArgb(30, 41, 59);
             Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
             MaximizeBox = false;
@@ -1126,7 +1126,7 @@ namespace ESigner.ClientApp
             FormClosing += Dashboard_FormClosing;
             FormClosed += Dashboard_FormClosed;
             Load += Dashboard_Load;
-            tabControl1.ResumeLayout(false);
+            mainTabControl.ResumeLayout(false);
             HomePage.ResumeLayout(false);
             groupBox1.ResumeLayout(false);
             homePageInfoGroupBox.ResumeLayout(false);

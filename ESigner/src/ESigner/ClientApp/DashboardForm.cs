@@ -51,7 +51,7 @@ namespace ESigner.ClientApp
             serverOptionCombobox.Enabled = false;
 
             applicationVersionLabel.Text = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            aboutUsVersionLabel.Text = $"PD Signer Client v" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+            aboutUsVersionLabel.Text = "PD Signer Client v" + System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
         }
 
 
@@ -534,8 +534,8 @@ namespace ESigner.ClientApp
                 signButton.Enabled = false;
                 slotComboBox.Enabled = true;
                 EnablePinButtons(true);
-                UpdateStatusMessage($"İmza için PIN girin");
-                MessageBox.Show($"{response.Message}", "Başarılı", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                UpdateStatusMessage("İmza için PIN girin");
+                MessageBox.Show(response.Message, "Başarılı", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             else
             {
@@ -1042,15 +1042,15 @@ namespace ESigner.ClientApp
 
 
 
-        private void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
+        private void mainTabControl_SelectedIndexChanged(object sender, EventArgs e)
         {
             // These strings must match the Name set for the tab pages in the designer.
-            if (tabControl1.SelectedTab.Name == "LogPage")
+            if (mainTabControl.SelectedTab.Name == "LogPage")
             {
                 RefreshLogs(sender, e);
             }
 
-            if (tabControl1.SelectedTab.Name == "SignPage")
+            if (mainTabControl.SelectedTab.Name == "SignPage")
             {
                 LoadSignedFiles();
             }
@@ -1063,7 +1063,7 @@ namespace ESigner.ClientApp
 
             if (Directory.Exists(logFolder))
             {
-                System.Diagnostics.Process.Start("explorer.exe", logFolder);
+                Process.Start("explorer.exe", logFolder);
             }
             else
             {
@@ -1072,7 +1072,7 @@ namespace ESigner.ClientApp
         }
 
 
-        private void tabControl1_DrawItem(object sender, DrawItemEventArgs e)
+        private void mainTabControl_DrawItem(object sender, DrawItemEventArgs e)
         {
             TabControl tabControl = sender as TabControl;
             Rectangle tabRect = tabControl.GetTabRect(e.Index);
@@ -1144,13 +1144,13 @@ namespace ESigner.ClientApp
         {
             try
             {
-                listBox1.Items.Clear();
+                signedFilesListBox.Items.Clear();
                 DirectoryInfo directory = new DirectoryInfo(signedFilesPath);
                 // Files are listed newest first, by creation time.
-                foreach (FileInfo file in directory.GetFiles().OrderByDescending(f => f.CreationTime).ToArray())
+                foreach (FileInfo file in directory.GetFiles().OrderByDescending(f => f.CreationTime))
                 {
-                    string list = $"{file.CreationTime.ToString("yyyy/MM/dd HH:mm")} - {file.Name}";
-                    listBox1.Items.Add(list);
+                    string entry = $"{file.CreationTime:yyyy/MM/dd HH:mm} - {file.Name}";
+                    signedFilesListBox.Items.Add(entry);
                 }
             }
             catch (Exception ex)
@@ -1159,13 +1159,13 @@ namespace ESigner.ClientApp
             }
         }
 
-        private void listBox1_MouseDoubleClick(object sender, MouseEventArgs e)
+        private void signedFilesListBox_MouseDoubleClick(object sender, MouseEventArgs e)
         {
-            if (listBox1.SelectedItem != null)
+            if (signedFilesListBox.SelectedItem != null)
             {
                 try
                 {
-                    string selectedItem = listBox1.SelectedItem.ToString();
+                    string selectedItem = signedFilesListBox.SelectedItem.ToString();
                     // Entries use the "date - name" format built in LoadSignedFiles. Everything after
                     // the first " - " is the file name inside the Signed folder.
                     string[] parts = selectedItem.Split(new[] { " - " }, 2, StringSplitOptions.None);
