@@ -24,7 +24,7 @@ namespace ESigner.ClientApp
             }
 
             // Initialize logger
-            ESigner.ClientApp.Log.LogManager.Initialize(200);
+            LogManager.Initialize(200);
 
   
 

@@ -143,7 +143,7 @@ namespace ESigner.ClientApp.Helpers
                         }
 
                         Logger.Info("Checking version: " + version + " vs current: " + AppSettings.CurrentSettings.RootCertVersion);
-                        if (!AppSettings.CurrentSettings.RootCertVersion.Equals(version) || manualTrigger == true)
+                        if (!AppSettings.CurrentSettings.RootCertVersion.Equals(version) || manualTrigger)
                         {
                             manualTrigger = false;
                             // Held until SetLicenceFile arrives; the stored version only changes

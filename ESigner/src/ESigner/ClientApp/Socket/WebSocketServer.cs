@@ -44,7 +44,7 @@ namespace ESigner.ClientApp.Socket
             {
                 if (buttonClicked)
                 {
-                    System.Windows.Forms.MessageBox.Show("Servis zaten aktif", "Web servis", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+                    MessageBox.Show("Servis zaten aktif", "Web servis", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
                 return;
             }
