@@ -81,29 +81,27 @@ namespace ESigner.ClientApp.SignEngine
             string configPath = Path.Combine(appDirectory, "Configs", "xmlsignature-config.xml");
 
             string content = File.ReadAllText(configPath);
-            configPath = Path.Combine(appDirectory, "Configs", "xmlsignature-config.request.xml");
-            File.WriteAllText(configPath, content);
 
             if (content.Contains("@TimeStampUrl"))
             {
                 // Escaping keeps characters such as & and < in the URL or password from breaking
                 // the XML.
                 content = content.Replace("@TimeStampUrl", SecurityElement.Escape(parameter.Url));
-                File.WriteAllText(configPath, content);
             }
 
             if (content.Contains("@TimeStampPassword"))
             {
                 content = content.Replace("@TimeStampPassword", SecurityElement.Escape(parameter.Password));
-                File.WriteAllText(configPath, content);
             }
 
             if (content.Contains("@TimeStampUserId"))
             {
                 content = content.Replace("@TimeStampUserId", SecurityElement.Escape(parameter.UserId.ToString()));
-                File.WriteAllText(configPath, content);
             }
 
+            // The filled copy is written once, after every placeholder is replaced.
+            configPath = Path.Combine(appDirectory, "Configs", "xmlsignature-config.request.xml");
+            File.WriteAllText(configPath, content);
             return new Config(configPath);
         }
 
